@@ -1,0 +1,7 @@
+namespace DALVIRA.SoftwareManager.Abstractions
+{
+    public interface IHeaderCell : IAdditionalCell
+    {
+        IPad Menu { get; }
+    }
+}

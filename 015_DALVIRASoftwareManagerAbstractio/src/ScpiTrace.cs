@@ -1,0 +1,14 @@
+using System;
+using System.Linq;
+
+namespace DALVIRA.SoftwareManager.Abstractions
+{
+    /// <summary>
+    /// Marker attribute without data; its meaning comes from code that reflects over it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
+    public class ScpiTrace : System.Attribute
+    {
+        public ScpiTrace() : base() { }
+    }
+}

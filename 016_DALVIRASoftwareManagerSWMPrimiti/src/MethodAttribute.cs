@@ -1,0 +1,11 @@
+using System;
+
+namespace DALVIRA.SoftwareManager.SWMPrimitives
+{
+    /// <summary>
+    /// Marker attribute with no members.
+    /// </summary>
+    public class MethodAttribute : Attribute
+    {
+    }
+}

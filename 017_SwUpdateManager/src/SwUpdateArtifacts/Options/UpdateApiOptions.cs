@@ -1,0 +1,9 @@
+namespace SwUpdateManager.SwUpdateArtifacts.Options
+{
+    public class UpdateApiOptions
+    {
+        public string ApiUrl { get; set; }
+        public string ApiKey { get; set; }
+        public const string APIKEYNAME = "x-api-key";
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace SwUpdateManager.SwUpdateArtifacts.Options 
+{
+    public class UpdateServiceOptions
+    {
+        public string Version { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SwUpdateManager.SwUpdateArtifacts
+{
+    public enum UpdateResult
+    {
+        NoUpdateAvailbale,
+        Completed,
+        Error,
+    }
+}
