@@ -116,9 +116,7 @@ namespace Ark
 
             string _Path = Assembly.GetExecutingAssembly().Location;
             const string HashFile = ".correctness";
-            // The directory is cut at the last backslash, so the location is expected in Windows
-            // path form.
-            _Path = _Path.Remove(_Path.LastIndexOf('\\'));
+            _Path = _Path.Remove(_Path.LastIndexOf(Path.DirectorySeparatorChar));
             List<string> l_Managers = new List<string>(Directory.GetFiles(_Path, "*.dll"));
             // The sort fixes the order in which files are concatenated. The hash depends on that
             // order, so it must match the order used to produce the reference value.
@@ -197,8 +195,8 @@ namespace Ark
                 for (int _N = 0; _N < l_Managers.Count; ++_N)
                 {
                     // The shared abstraction library is skipped by a case-insensitive suffix match
-                    // that includes the leading backslash.
-                    if (!l_Managers[_N].EndsWith("\\arkabstraction.dll", true, CultureInfo.CurrentCulture))
+                    // that includes the leading separator.
+                    if (!l_Managers[_N].EndsWith(Path.DirectorySeparatorChar + "arkabstraction.dll", true, CultureInfo.CurrentCulture))
                     {
                         Assembly _ManagerAssembly;
 
@@ -266,9 +264,9 @@ namespace Ark
                     var taskHarness = Managers.Select(
                         async (manager) =>
                         {
-                            // A manager still in init is not asked yet; each manager is polled
-                            // every 100 ms until it leaves that state.
-                            while (manager.State == ManagerState.init) //ожидание загрузки модуля
+                            // A manager still in its constructor is not asked yet; each manager is
+                            // polled every 100 ms until it leaves that state.
+                            while (manager.State == ManagerState.Ctor) //ожидание загрузки модуля
                             {
                                 await Task.Delay(100);
                             }

@@ -32,6 +32,13 @@ namespace DALVIRA.Abstraction
         /// <summary>
         /// Something went wrong, your manager does not work as expected
         /// </summary>
-        Error
+        Error,
+
+        // The names the managers use for the same states.
+        Created = Ctor, NEW = Ctor,
+        Creating = Initializing, INITIALISING = Initializing, Init = Initializing,
+        Initialized = RequestingArtifacts, INITIALISED = RequestingArtifacts, ArtifactsRequested = RequestingArtifacts, Work = RequestingArtifacts,
+        init = Ready, dummy = Ready, Started = Ready, STARTED = Ready, Working = Ready, Running = Ready,
+        error = Error, Failure = Error
     }
 }

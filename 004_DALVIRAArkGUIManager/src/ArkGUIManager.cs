@@ -86,10 +86,11 @@ namespace DALVIRA.ArkGUIManager
                     }
                     else
                     {
-                        // Throws if the matched type has no public parameterless constructor,
-                        // which holds for both windows shown here since they take a manager.
-                        var newArtifact = type_.GetConstructor(System.Type.EmptyTypes).Invoke(new object[] { }) as IArtifact;
-                        Artifacts.Add(newArtifact);
+                        // A type without a public parameterless constructor, as both windows
+                        // shown here, gives no new instance, and the request is answered null.
+                        var newArtifact = type_.GetConstructor(System.Type.EmptyTypes)?.Invoke(new object[] { }) as IArtifact;
+                        if (newArtifact != null)
+                            Artifacts.Add(newArtifact);
                         ret = newArtifact;
                         break;
                     }

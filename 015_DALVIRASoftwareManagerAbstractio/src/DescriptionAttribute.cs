@@ -143,3 +143,16 @@ namespace DALVIRA.SoftwareManager.Abstractions
         }
     }
 }
+
+namespace DALVIRA.SoftwareManager.Abstractions
+{
+    /// <summary>
+    /// DescriptionAttribute's lookups in the extension form its callers use.
+    /// </summary>
+    public static class DescriptionExtensions
+    {
+        public static string GetDescription(this System.Enum value) => DescriptionAttribute.GetDescription(value);
+
+        public static string GetDescription(this System.Type type, string scpiPseudonym) => DescriptionAttribute.GetDescription(type, scpiPseudonym);
+    }
+}

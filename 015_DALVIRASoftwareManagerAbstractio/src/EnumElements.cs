@@ -592,7 +592,9 @@ namespace DALVIRA.SoftwareManager.Abstractions
         all = -1,
         csv = 0,
         xml = 2,
-        images = 3
+        images = 3,
+        // The names ArkGUIManager uses.
+        ALL = all, CSV = csv, XML = xml, WP = images
     }
     #endregion
 }

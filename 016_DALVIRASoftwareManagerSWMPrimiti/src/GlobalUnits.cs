@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DALVIRA.SoftwareManager.Abstractions;
-using DALVIRA.Utility;
 
 namespace DALVIRA.SoftwareManager.SWMPrimitives
 {

@@ -1,6 +1,5 @@
 using System;
 using DALVIRA.SoftwareManager.Abstractions;
-using DALVIRA.Utility;
 
 namespace DALVIRA.SoftwareManager.SWMPrimitives
 {

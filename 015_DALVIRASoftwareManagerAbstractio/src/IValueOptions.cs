@@ -1,0 +1,10 @@
+namespace DALVIRA.SoftwareManager.Abstractions
+{
+    /// <summary>
+    /// Options passed along with a string value when it is set.
+    /// </summary>
+    public interface IValueOptions
+    {
+        bool IsResetDefault { get; set; }
+    }
+}
