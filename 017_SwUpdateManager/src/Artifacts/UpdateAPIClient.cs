@@ -14,7 +14,7 @@ namespace SwUpdateManager.Artifacts
         private readonly HttpClient _client = new HttpClient();
         private readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
-        private readonly string _downloadPath = Path.Combine(Environment.ExpandEnvironmentVariables("%HOMEDRIVE%%HOMEPATH%"), "TelbeRen");
+        private readonly string _downloadPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "TelbeRen");
 
         public UpdateAPIClient(UpdateApiOptions apiClientOptions)
         {
