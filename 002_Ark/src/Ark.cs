@@ -113,6 +113,7 @@ namespace Ark
             var section = config.GetRequiredSection("SwInfo");
 
             SwInfo info = section.Get<SwInfo>();
+            ArtifactsTree["info/system"] = (info, this);
 
             string _Path = Assembly.GetExecutingAssembly().Location;
             const string HashFile = ".correctness";

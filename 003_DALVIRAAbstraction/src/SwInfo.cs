@@ -1,10 +1,15 @@
 namespace DALVIRA.Abstraction
 {
     /// <summary>
-    /// Holds all information of the software
+    /// Holds all information of the software; served as the artifact info/system.
     /// </summary>
-    public class SwInfo
+    public class SwInfo : IArtifact
     {
+        public string Type => "info";
+        public string ID => "system";
+        public string Parameter => "";
+        public event System.EventHandler OnArtifactEvent;
+
         /// <summary>
         /// The Manufacturer
         /// </summary>

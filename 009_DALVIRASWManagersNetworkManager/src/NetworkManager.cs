@@ -4,7 +4,7 @@ using DALVIRA.SoftwareManager.SWMPrimitives;
 using DALVIRA.SWManagers.NetworkManager;
 using DALVIRA.SWManagers.SCPI;
 using DALVIRA.SWManagers.SCPI.CommonCommands;
-using DALVIRA.SWManagers.SCPI.Tree;
+using static DALVIRA.SWManagers.SCPI.Tree;
 using DALVIRA.SWManagers.VXI11;
 using NLog;
 using System;

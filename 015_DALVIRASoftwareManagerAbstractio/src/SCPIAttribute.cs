@@ -13,11 +13,17 @@ namespace DALVIRA.SoftwareManager.Abstractions
         public string ShortName { get; set; }
         public enum ScpiAttributeMode
         {
-            Read, Write, ReadWrite
+            Read, Write, ReadWrite,
+            QRY_ONLY = Read
         }
         public ScpiAttributeMode Mode { get; set; }
         public bool IsDefaultCommand { get; set; }
         public bool IsOverlapped { get; set; }
+
+        /// <summary>
+        /// A default, not overlapped command, as the other common commands are declared.
+        /// </summary>
+        public ScpiAttribute(string longName, string shortName, ScpiAttributeMode mode) : this(longName, shortName, mode, true, false) { }
 
         public ScpiAttribute(string longName, string shortName, ScpiAttributeMode mode, bool isDefaultCommand, bool isOverlapped)
         {

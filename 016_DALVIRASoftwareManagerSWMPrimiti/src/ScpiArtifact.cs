@@ -78,7 +78,10 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
         [Method]
         public async Task<bool> SetValue(string value)
         {
-           
+            // Without a data source (the common commands) there is no reset to wait for.
+            if (privateDS == null)
+                return await artifact.SetValue(value, cancellationToken);
+
             // Resetting before the set means an earlier reset signal cannot release this wait
             // early.
             sourceDict[privateDS].Reset();
@@ -98,6 +101,8 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
 
             // Same reset, set and wait order as the overload above, but cancellation comes from
             // the caller.
+            if (privateDS == null)
+                return await artifact.SetValue(value, token);
             sourceDict[privateDS].Reset();
             var result = await artifact.SetValue(value, token);
             sourceDict[privateDS].WaitOne(5000);

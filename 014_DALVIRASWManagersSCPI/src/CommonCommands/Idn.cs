@@ -63,7 +63,7 @@ namespace DALVIRA.SWManagers.SCPI.CommonCommands
             
             var v1 = ark_artifact.Manufacturer;
             var v2 = ark_artifact.ProductType;
-            var v3 = ark_artifact.SerialNumber;
+            var v3 = ark_artifact.ProductNumber;
             var v4 = ark_artifact.SwVersion;
 
             // Example output: "Maker, Product, 1234, 2.1" with a comma and space between fields.

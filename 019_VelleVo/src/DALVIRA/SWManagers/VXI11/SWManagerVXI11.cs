@@ -9,7 +9,6 @@ using System.Net.Sockets;
 using NLog;
 using org.acplt.oncrpc;                 // The remote.Tea ONC/RPC API.
 using org.acplt.oncrpc.server;
-using ArkAbstraction;
 
 namespace DALVIRA.SWManagers.VXI11
 {

@@ -11,9 +11,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-using static ArkAbstraction.GlobalLock.StaticGlobalLock;
-using static ArkAbstraction.ApplicationManager.ApplicationErrors;
-
 
 namespace DALVIRA.SWManagers.VXI11
 {
@@ -67,6 +64,32 @@ namespace DALVIRA.SWManagers.VXI11
             #endregion
         }
 
+
+        /// <summary>
+        /// Takes the SCPI server's handlers, registers the core channel with the portmapper and
+        /// serves it and the abort channel (on ports of its own) on their own threads. Without a
+        /// portmapper the stub is not initialized and nothing is served.
+        /// </summary>
+        public System.Threading.Tasks.Task Start(Handlers handlers)
+        {
+            m_handlers = handlers;
+            if (!IsInitialized)
+            {
+                Log.Error("VXI-11 server not started: no portmap service");
+                return System.Threading.Tasks.Task.CompletedTask;
+            }
+            m_asyncServer = new AsyncImpl(this, handlers.DeviceAbort);
+            m_asyncUdpPort = m_asyncServer.transports[0].port;
+            m_asyncTcpPort = m_asyncServer.transports[1].port;
+            register();
+            m_serverThread = new Thread(run) { IsBackground = true, Name = "VXI-11 core channel" };
+            m_asyncThread = new Thread(m_asyncServer.run) { IsBackground = true, Name = "VXI-11 abort channel" };
+            m_serverThread.Start();
+            m_asyncThread.Start();
+            m_isInitialized = true;
+            Log.Info("VXI-11 server: device inst0, TCP port {0}, UDP port {1}", transports[1].port, transports[0].port);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
 
         private void CleanupClient(EndPoint peer, SocketType socketType)
         {
