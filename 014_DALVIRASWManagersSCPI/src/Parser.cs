@@ -27,11 +27,6 @@ namespace DALVIRA.SWManagers.SCPI
             if (string.IsNullOrWhiteSpace(request))
                 return (null, null);
 
-            // Requests shorter than 5 characters are rejected, after the whitespace check and
-            // before the newline is trimmed.
-            if (request.Length < 5)
-                return (null, null);
-            
             // A newline is allowed only as the last character, and it is stripped before
             // splitting.
             if (request.Contains(Newline))
@@ -52,6 +47,12 @@ namespace DALVIRA.SWManagers.SCPI
                 case 1 when commandWithParameters[0].Contains(Query) && commandWithParameters[0].LastIndexOf(Query) == commandWithParameters[0].Length - 1:
                     command = commandWithParameters[0].Replace(Query, "");
                     parameters = Query;
+                    break;
+                // With no space and no "?", a command without parameters (such as *OPC) gets one
+                // empty parameter.
+                case 1 when !commandWithParameters[0].Contains(Query):
+                    command = commandWithParameters[0];
+                    parameters = "";
                     break;
                 case 2:
                     command = commandWithParameters[0];

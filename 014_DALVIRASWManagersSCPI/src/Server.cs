@@ -105,14 +105,17 @@ namespace DALVIRA.SWManagers.SCPI
         }
 
         /// <summary>
-        /// Busy-polls until cancelled; while the queue is empty it spins without sleeping.
+        /// Polls until cancelled; while the queue is empty it sleeps a millisecond between looks.
         /// </summary>
         private void Run()
         {
             while (!m_cancellationToken.IsCancellationRequested)
             {
                 if (_inputBuffer.IsEmpty)
+                {
+                    Thread.Sleep(1);
                     continue;
+                }
 
                 // Holding the output lock while processing keeps DeviceRead from taking a reply
                 // that is only partly written.
@@ -151,9 +154,12 @@ namespace DALVIRA.SWManagers.SCPI
                         List<string> parameters = request.Parameters;
 
                         // Requests that fail to parse are skipped and nothing is sent back for
-                        // them.
+                        // them; a command that is not in the tree sets the command error bit (5)
+                        // of the event status register.
                         if (artifact == null)
                         {
+                            if (parameters != null)
+                                CommonCommands.ESR.Esr |= 0x20;
                             isOperating = false;
                             continue;
                         }
@@ -255,8 +261,8 @@ namespace DALVIRA.SWManagers.SCPI
         }
 
         /// <summary>
-        /// Waits for processing to finish or for the timeout, then returns the kept reply followed
-        /// by LF and CR and empties the buffer.
+        /// Waits until the queued requests are processed or for the timeout, then returns the
+        /// kept reply followed by LF and CR and empties the buffer.
         /// </summary>
         private int DeviceRead(int linkId, int requestedAmountInBytes, byte terminateChar, int timeout,
             out byte[] data, out int reason)
@@ -264,7 +270,7 @@ namespace DALVIRA.SWManagers.SCPI
             int retValue = 0;
 
             DateTime start = DateTime.Now;
-            while (isOperating)
+            while (isOperating || !_inputBuffer.IsEmpty)
             {
                 // timeout is in milliseconds, and integer division truncates it, so 1500 ms gives
                 // a limit of 1 s.

@@ -94,11 +94,11 @@ namespace org.acplt.oncrpc.server
         }
 
         /// <summary>
-        /// A null address binds every interface, unless the environment variable ONCRPC_BIND_ADDRESS
-        /// names one (tests use 127.0.0.1).
+        /// A null address binds the address in the environment variable ONCRPC_BIND_ADDRESS
+        /// (0.0.0.0 serves every interface), or else only this machine's 127.0.0.1.
         /// </summary>
         public static IPAddress BindAddress(IPAddress bindAddr) =>
-            bindAddr ?? (IPAddress.TryParse(Environment.GetEnvironmentVariable("ONCRPC_BIND_ADDRESS"), out var address) ? address : IPAddress.Any);
+            bindAddr ?? (IPAddress.TryParse(Environment.GetEnvironmentVariable("ONCRPC_BIND_ADDRESS"), out var address) ? address : IPAddress.Loopback);
 
         /// <summary>Serves calls until close; returns then.</summary>
         public abstract void listen();

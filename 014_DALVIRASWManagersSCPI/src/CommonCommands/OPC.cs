@@ -7,8 +7,8 @@ using System.Threading.Tasks;
 namespace DALVIRA.SWManagers.SCPI.CommonCommands
 {
     /// <summary>
-    /// *OPC sets the operation-complete command state, and *OPC? waits for the query state to
-    /// return to Idle.
+    /// *OPC sets the operation-complete command state, and *OPC? answers 1 once the operations
+    /// before it have completed.
     /// </summary>
     public sealed class OPC : IScpiArtifact
     {
@@ -29,18 +29,10 @@ namespace DALVIRA.SWManagers.SCPI.CommonCommands
 
         public async Task<string> GetValue()
         {
-            // Marks the query pending before waiting, so the loop below has a state to watch.
             Server.OQS = Server.Operation_Complete_Query_State.Active;
-            await Task.Run(()=>
-            {
-                // Spins on a pool thread until Server.OQS becomes Idle; nothing here changes it,
-                // and there is no timeout or cancellation.
-                do
-                {
-                } while (Server.OQS != Server.Operation_Complete_Query_State.Idle);
-                return;
-            });
-            // "1" is returned only once the wait ends.
+            // The server runs requests one after another, so every earlier operation has
+            // completed once this query runs.
+            Server.OQS = Server.Operation_Complete_Query_State.Idle;
             return "1";
 
         }

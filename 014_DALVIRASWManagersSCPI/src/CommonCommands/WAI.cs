@@ -33,17 +33,9 @@ namespace DALVIRA.SWManagers.SCPI.CommonCommands
         }
         public async Task<bool> SetValue(String strValue, CancellationToken token)
         {
-            // Set before waiting, so the loop has an active state to wait on.
             Server.WAI = Server.Wait_State.Active;
-            // The token only stops the task from starting; the loop never checks it, so it ends
-            // only when Server.WAI becomes Idle.
-            await Task.Run(()=>
-            {
-                do
-                {
-                } while (Server.WAI != Server.Wait_State.Idle);
-                return;
-            }, token);
+            // The server runs requests one after another, so nothing earlier is still pending.
+            Server.WAI = Server.Wait_State.Idle;
             return true;
         }
     }
