@@ -1,4 +1,5 @@
 using DALVIRA.Abstraction;
+using DALVIRA.SoftwareManager.SWMPrimitives;
 
 using System;
 using System.Collections.Concurrent;
@@ -103,6 +104,8 @@ namespace DALVIRA.SWManagers.IPCManager
             Log.Debug("Server started");
             State = ManagerState.Initialized;
 
+            // Init starts from the constructor; Ark subscribes only after creating the manager.
+            SpinWait.SpinUntil(() => OnAsyncManagerRequestArtifact != null);
             arkArtifact = OnAsyncManagerRequestArtifact.Invoke(this, new ManagerRequestEventArgs() { Type = "ark", ID = "exit_token", Parameter = "" }).GetAwaiter().GetResult();
             var methodInfos = OnRequestArtifactMethods?.Invoke(this, new ArtifactMethodsEventArgs() { Artifact = arkArtifact });
             arkTokenSource = methodInfos[0].CreateDelegate<Func<CancellationTokenSource>>(arkArtifact)();
@@ -263,7 +266,9 @@ namespace DALVIRA.SWManagers.IPCManager
                             }
                             else
                             {
-                                WriteParameterType(_Container, methodParameters[j].ParameterType.Name);
+                                // An enum parameter travels as its underlying integer type.
+                                var parameterType = methodParameters[j].ParameterType;
+                                WriteParameterType(_Container, (parameterType.IsEnum ? Enum.GetUnderlyingType(parameterType) : parameterType).Name);
                             }
                         }
                     }
@@ -737,6 +742,8 @@ namespace DALVIRA.SWManagers.IPCManager
                         case 3:
                             Log.Debug("Parameter type is Int32");
                             uint int32t = _container.ReadUInt();
+                            if (paramReflectedType.IsEnum)
+                                return Enum.ToObject(paramReflectedType, (int)int32t);
                             switch(paramReflectedType.Name.ToLower())
                             {
                                 case "int32":

@@ -86,6 +86,12 @@ namespace DALVIRA.SWManagers.IPCManager {
                     Task.Delay(0).GetAwaiter().GetResult();
                 }
                 numBytes = m_Stream.EndRead(m_AsyncResult);
+                // End of stream: the client has closed its end. Unix leaves such a pipe marked
+                // connected, so it is disconnected here for the pipe server to see.
+                if (numBytes == 0) {
+                    (m_Stream as System.IO.Pipes.NamedPipeServerStream).Disconnect();
+                    break;
+                }
                 m_Container.AddBytes(mem.Slice(0, numBytes).ToArray());
             }
         }

@@ -9,8 +9,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 
-using Ark;
-using Ark.AppLaunch;
 
 namespace DALVIRA.SWManagers.IPCManager
 {
@@ -224,6 +222,7 @@ namespace DALVIRA.SWManagers.IPCManager
                 l_Pool.Item2.PackType = 0x02;
                 l_Pool.Item2.PackData = new PackSerializeableData(
                         BitConverter.GetBytes((ushort)_ErrorCode));
+                l_Pool.Item2.PackDataLength = sizeof(ushort);
             
                 ServerPack.lastPackNumber++;
                 l_Pool.Item2.PackNumber = ServerPack.lastPackNumber;

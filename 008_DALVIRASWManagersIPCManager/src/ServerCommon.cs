@@ -1,4 +1,3 @@
-using Ark;
 using System.Threading.Tasks;
 
 namespace DALVIRA.SWManagers.IPCManager
@@ -79,5 +78,4 @@ namespace DALVIRA.SWManagers.IPCManager
         Task AsyncWriteToContainer(PackDataContainer _Container);
     }
     public delegate void PipeCallback(IServerSerializable _Response);
-    public delegate void PipeServerDelegate(object _Sender, PipeServerEventArgs _Args);
 }
