@@ -81,6 +81,8 @@ namespace GuiStandIn
                         Methods(art);
                     var method = methods.GetValueOrDefault(art)?.FirstOrDefault(m => m.Name == w[2] || m.Index.ToString() == w[2])
                         ?? throw new ArgumentException("usage: artifact " + art + " has no method " + w[2]);
+                    if (w.Count - 3 != method.Params.Count)
+                        throw new ArgumentException($"usage: {method.Name} takes {method.Params.Count} arguments");
                     body.Write(art);
                     body.Write(method.Index);
                     body.Write((ushort)(w.Count - 3));
