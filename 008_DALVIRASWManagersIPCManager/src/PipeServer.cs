@@ -62,8 +62,7 @@ namespace DALVIRA.SWManagers.IPCManager {
                         if (m_PipeInUse[_Number] == true) {
                             Log.Debug("Pipe client with ID: " + _Number + " disconnected");
                             OnTransportClosed?.Invoke(this, new PipeServerEventArgs() { Transport = m_Pipe[_Number], ID = _Number });
-                            if (m_Pipe[_Number].IsConnected == true)
-                                m_Pipe[_Number].Disconnect();
+                            m_Pipe[_Number].Disconnect();
                             m_Pipe[_Number].Dispose();
                             m_Pipe[_Number] = null;
                             if (_Number == 0) {

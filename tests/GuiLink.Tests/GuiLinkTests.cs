@@ -26,7 +26,15 @@ namespace GuiLink.Tests
             ark = Start(Path.Combine(ArkFolder, "Ark"), "--skip-integrity-check");
             ark.BeginOutputReadLine();
             gui = Start(StandIn, "");
-            Assert.Equal("connected", Next());
+            try
+            {
+                Assert.Equal("connected", Next());
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public static Process Start(string file, string args) => Process.Start(new ProcessStartInfo(file, args)
