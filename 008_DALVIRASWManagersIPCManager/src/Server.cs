@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 
-
 namespace DALVIRA.SWManagers.IPCManager
 {
     public delegate void PackReceived(IServerTransport _Sender, PackEventArgs _Args);
