@@ -1,7 +1,7 @@
 using BelnoLin.SchedulerDataTypes;
 using BelnoLin.SchedulerAbstract;
 using BelnoLin.SystemState;
-using BelnoLin.TopLevelSetupScript.PathProcessor;
+using static BelnoLin.TopLevelSetupScript.PathProcessor;
 using DALVIRA.SoftwareManager.Abstractions;
 using MathNet.Numerics.LinearAlgebra;
 using NLog;

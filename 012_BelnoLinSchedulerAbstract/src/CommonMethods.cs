@@ -2,7 +2,7 @@ using BelnoLin.BlocksConfigurator;
 using BelnoLin.HostRepresentative;
 using BelnoLin.SchedulerDataTypes;
 using BelnoLin.SystemState;
-using BelnoLin.TopLevelSetupScript.PathProcessor;
+using static BelnoLin.TopLevelSetupScript.PathProcessor;
 using DALVIRA.SoftwareManager;
 using DALVIRA.SoftwareManager.Abstractions;
 using Newtonsoft.Json;

@@ -187,7 +187,7 @@ namespace BelnoLin.SchedulerAbstract
                     // The counter is started only after the analog, digital, event mask and dummy
                     // descriptor setup has been sent.
                     _SpanConfigurator.FreqCounterCorrConfig(false, true);
-                    _SpanConfigurator._AnalogConfigurator._DigitalConfigurator.TimeDelayConfig();
+                    _SpanConfigurator._AnalogConfigurator._DigitalConfigurator.TimeDelayConfig(true, false, false);
                     CommonMethods.SingleConfig();
                 }
             }

@@ -24,7 +24,8 @@ namespace DALVIRA.SoftwareManager.Abstractions
         [Description("Manual", "OFF", 1)]
         Manual,
         [Description("Auto", "ON", 0)]
-        Auto
+        Auto,
+        Man = Manual
     }// Auto/manual mode
 
     //SPAN_AVERAGE_TYPE, Averaging type
@@ -100,14 +101,17 @@ namespace DALVIRA.SoftwareManager.Abstractions
         [Description("Normal", SCPIpseudonym = "NORM")]
         Normal = 7,
         [Description("Quasi Peak", SCPIpseudonym = "QPE")]
-        QuasiPeak = 8
+        QuasiPeak = 8,
+        VideoBW = QuasiPeak,
+        FreqCounter = 9
     }//DetectorType
 
     public enum DeviceType
     {
         VerB,
         VerB2,
-        VerBM
+        VerBM,
+        Std = VerB, Wide = VerBM
     }
 
     public enum EmiBands
@@ -296,7 +300,12 @@ namespace DALVIRA.SoftwareManager.Abstractions
         /// The member TimePath is shown to the user as "Sweep".
         /// </summary>
         [Description("Sweep")]
-        TimePath
+        TimePath,
+        /// <summary>
+        /// The path a zero span takes (SystemState.Selected_path), also called Zero.
+        /// </summary>
+        One,
+        Zero = One, Sweep = TimePath, Sweep_sel = TimePath, FFT_sel = FFT
     }//Digital Signal Processing Path
     public enum PreampGainBandEnum
     {
@@ -546,12 +555,14 @@ namespace DALVIRA.SoftwareManager.Abstractions
         [Description("Swept Span", "SWSPan")]
         SweptSpan,
         [Description("Zero Span", "ZSPan")]
-        ZeroSpan
+        ZeroSpan,
+        Zero = ZeroSpan, SingleFrequency = ZeroSpan
     }
     public enum SpanPurposeEnum
     {
         RegularSweep,
-        FrequencyCounter
+        FrequencyCounter,
+        Standart = RegularSweep, Sweep = RegularSweep, FreqCounter = FrequencyCounter, FreqCounterPoints = FrequencyCounter
     }
 
     public enum SweepModeEnum

@@ -65,13 +65,13 @@ namespace BelnoLin.BitFieldConstructor
                 /// Битовое поле внутри регистра
                 /// </summary>
                 /// <param name="parent"></param>
-                /// <param name="offset">Сдвиг на сколько бит</param>
-                /// <param name="length">Длина поля в битах</param>
-                public OneField(Register parent, uint offset, uint length)
+                /// <param name="bitOffset">Сдвиг на сколько бит</param>
+                /// <param name="bitLength">Длина поля в битах</param>
+                public OneField(Register parent, uint bitOffset, uint bitLength)
                 {
                     Parent = parent;
-                    this.offset = offset;
-                    this.length = length;
+                    this.offset = bitOffset;
+                    this.length = bitLength;
                     // The field must fit within length * 8 bits. For example, offset 40 with
                     // length 16 ends at 56, which fits a 7-byte register. So length must be set
                     // before any field is created.

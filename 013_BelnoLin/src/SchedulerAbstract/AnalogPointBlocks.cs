@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 
 using Bitfield = BelnoLin.BitFieldConstructor.BitFieldThatSucks_old.Register.OneField;
-using BelnoLin.BitFieldConstructor.BitFieldThatSucks_old;
+using static BelnoLin.BitFieldConstructor.BitFieldThatSucks_old;
 
 namespace BelnoLin.SchedulerAbstract
 {

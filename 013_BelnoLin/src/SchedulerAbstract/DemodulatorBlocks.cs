@@ -1,4 +1,4 @@
-using BelnoLin.BitFieldConstructor.BitFieldThatSucks_old;
+using static BelnoLin.BitFieldConstructor.BitFieldThatSucks_old;
 using BelnoLin.SchedulerDataTypes;
 using System;
 using System.Text;

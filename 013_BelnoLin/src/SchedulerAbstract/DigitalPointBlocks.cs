@@ -4,7 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using BelnoLin.SchedulerAbstract;
 
-using BelnoLin.BitFieldConstructor.BitFieldThatSucks_old;
+using static BelnoLin.BitFieldConstructor.BitFieldThatSucks_old;
 using static BelnoLin.SchedulerDataTypes.AssistantStuff;
 
 namespace BelnoLin.SchedulerAbstract

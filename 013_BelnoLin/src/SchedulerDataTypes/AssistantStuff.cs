@@ -1,15 +1,14 @@
-using BelnoLin.SchedulerAbstract.AnalogPointBlocks;
-using BelnoLin.SchedulerAbstract.DigitalPointBlocks;
-using BelnoLin.SchedulerAbstract.SchedulerBlocks;
-using BelnoLin.SchedulerAbstract.SpanBlocks;
+using static BelnoLin.SchedulerAbstract.AnalogPointBlocks;
+using static BelnoLin.SchedulerAbstract.DigitalPointBlocks;
+using static BelnoLin.SchedulerAbstract.SchedulerBlocks;
+using static BelnoLin.SchedulerAbstract.SpanBlocks;
 using BelnoLin.BitFieldConstructor;
-using BelnoLin.BitFieldConstructor.BitFieldThatSucks_old;
+using static BelnoLin.BitFieldConstructor.BitFieldThatSucks_old;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using BelnoLin.SchedulerAbstract.SchedulerBlocks;
 using BelnoLin.SchedulerAbstract;
 
 namespace BelnoLin.SchedulerDataTypes
@@ -336,11 +335,11 @@ namespace BelnoLin.SchedulerDataTypes
                                         totalSize_DMA_data_padded += _AXI_MMTS_DMA.length + max_DMA_packet_size;
                                         totalConfigSize_dataSideBytes += _AXI_DMA.length;
 
-                                        // span_path is compared with a value of Span.SpanType. A
-                                        // DC-correction block is priced only for ByDC spans. Other
+                                        // A DC-correction block is priced only for spans on the DC
+                                        // path. Other
                                         // spans take a one-byte entry in its place, so the block
                                         // count stays the same.
-                                        if (sp.span_path == Span.SpanType.ByDC)
+                                        if (sp.span_path == SpanPath.DC)
                                         {
                                             totalSize_DMA_conf_padded += _DC_CORR.length + max_DMA_packet_size;
                                             totalSize_DMA_data_padded += _AXI_MMTS_DMA.length + max_DMA_packet_size;
@@ -751,7 +750,7 @@ namespace BelnoLin.SchedulerDataTypes
                             // spans add neither it nor the one-byte entry that replaces it.
                             if (tp_span_type == Span.SpanType.First || tp_span_type == Span.SpanType.Single)
                             {
-                                if (sp.span_path == Span.SpanType.ByDC)
+                                if (sp.span_path == SpanPath.DC)
                                 {
                                     totalSize_DMA_conf_padded += _DC_CORR.length + max_DMA_packet_size;
                                     totalSize_DMA_data_padded += _AXI_MMTS_DMA.length + max_DMA_packet_size;
@@ -969,7 +968,7 @@ namespace BelnoLin.SchedulerDataTypes
 
                 // The default branch prices exactly one analog point with one digital point. DC
                 // correction is chosen by span_path, as in the other branches.
-                if (sp.span_path == Span.SpanType.ByDC)
+                if (sp.span_path == SpanPath.DC)
                 {
                     totalSize_DMA_conf_padded += _DC_CORR.length + max_DMA_packet_size;
                     totalSize_DMA_data_padded += _AXI_MMTS_DMA.length + max_DMA_packet_size;

@@ -19,12 +19,22 @@ namespace BelnoLin.SchedulerDataTypes
         /// Enum values serialize to JSON as their names, not numbers.
         /// </summary>
         [JsonConverter(typeof(StringEnumConverter))]
+        /// <summary>
+        /// A span's place in the sweep, under the names PathProcessor (OnlyStart, OnlyStop,
+        /// StartAndStop), SpanConfigurator (Start, Trace) and DigitalConfigurator use: segmenting
+        /// and the pixel detector run in First and Single spans (IQ, NORMAL_SPAN) only, as
+        /// PredictConfigSize counts them.
+        /// </summary>
         public enum SpanType
         {
             First,
             Last,
             Single,
-            Another
+            Another,
+            OnlyStart = First, Start = First, IQ = First,
+            OnlyStop = Last, ZERO_SPAN = Last,
+            StartAndStop = Single, Trace = Single, NORMAL_SPAN = Single,
+            DEMOD = Another
         };
 
         public SpanType span_type { get; set; }
@@ -61,12 +71,22 @@ namespace BelnoLin.SchedulerDataTypes
     {
 
         [JsonConverter(typeof(StringEnumConverter))]
+        /// <summary>
+        /// An analog point's place in its span, under PathProcessor's (Start, Middle, Stop),
+        /// BlocksConfigurator's (Full, Interp, NotInterp) and DigitalConfigurator's names: First
+        /// and Single points take the full digital chain (ANALOG_FORMULA, ANALOG_SEGMENT), the
+        /// others the short one (DIRECT_LINE, ANALOG_DEMOD), as PredictConfigSize counts them.
+        /// </summary>
         public enum AnalogPointType
         {
             First,
             Last,
             Single,
-            Another
+            Another,
+            Start = First, Full = First, ANALOG_FORMULA = First,
+            Stop = Last, ANALOG_DEMOD = Last,
+            NotInterp = Single, ANALOG_SEGMENT = Single,
+            Middle = Another, Interp = Another, DIRECT_LINE = Another
         };
 
         public AnalogPointType point_type { get; set; }
@@ -122,12 +142,24 @@ namespace BelnoLin.SchedulerDataTypes
     public class DigitalPoint
     {
 
+        /// <summary>
+        /// A digital point's place in its analog point, under AnalogConfigurator's (CurrentFirst,
+        /// CurrentMiddle, LastFirst, EmptyFirst) and DigitalConfigurator's names: the first point
+        /// runs the whole chain, the middle ones repeat as one DUMMY group, the last reruns the
+        /// FFT; a lone point runs the whole chain and waits for the segment output.
+        /// FreqCounterPoint is the frequency counter's point.
+        /// </summary>
         public enum DigitalPointType
         {
             First,
             Last,
             Single,
-            Another
+            Another,
+            FreqCounterPoint,
+            CurrentFirst = First, FORMULA_ONLY = First,
+            LastFirst = Last, FFT_ONLY = Last,
+            EmptyFirst = Single, SEGMENT_FORMULA = Single,
+            CurrentMiddle = Another, DUMMY = Another
         };
 
         public DigitalPointType type;

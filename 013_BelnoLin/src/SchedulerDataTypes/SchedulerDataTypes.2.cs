@@ -7,10 +7,25 @@ namespace BelnoLin.SchedulerDataTypes
 {
   public enum ADC_enum { ADC12, ADC16 }
   /// <summary>
-  /// FailSpan is one member of this set, alongside the DC and ADC paths.
+  /// FailSpan is one member of this set, alongside the DC and ADC paths. The other names are the
+  /// same paths as PathProcessor (NULL: no path fits) and BlocksConfigurator (FFT_...) call them.
   /// </summary>
-  public enum SPAN_setup_enum { DC, DC_ADC12, DC_ADC16, ADC12, ADC16, FailSpan }
-  public enum SweepTypeEnum { FFT, TimePath, ZeroSpan }
+  public enum SPAN_setup_enum
+  {
+    DC, DC_ADC12, DC_ADC16, ADC12, ADC16, FailSpan,
+    NULL = FailSpan, FFT_DC = DC, FFT_ADC12__no_mix_DC = ADC12, FFT_ADC16__no_mix_DC = ADC16,
+    FFT_ADC12__with_mix_DC = DC_ADC12, FFT_ADC16__with_mix_DC = DC_ADC16
+  }
+  /// <summary>
+  /// FFT: each analog point is split into FFT digital points (the size predictor's ByAtt, the
+  /// analog configurator's time sweep); TimePath: the swept path (Sweep, frequency); ZeroSpan:
+  /// one point (Zero, dot2dot, OneSweep).
+  /// </summary>
+  public enum SweepTypeEnum
+  {
+    FFT, TimePath, ZeroSpan,
+    ByAtt = FFT, time = FFT, Sweep = TimePath, frequency = TimePath, Zero = ZeroSpan, dot2dot = ZeroSpan, OneSweep = ZeroSpan
+  }
   public enum SigModes
   {
     [Description("Prbs7")] Prbs7,
@@ -28,6 +43,7 @@ namespace BelnoLin.SchedulerDataTypes
     [WindowLevels(0.8845, 1.998)] Rectangle,
     [Description("Gauss")]
     [WindowLevels(3.0, 13.393443900000001)] Gauss,
+    Gaussian = Gauss,
     [Description("Hann")]
     [WindowLevels(1.4382, 3.99)] Hann,
     [Description("Hamming")]
@@ -62,5 +78,8 @@ namespace BelnoLin.SchedulerDataTypes
     [Description("Half")]
     [ValidityProportion(1, 2)] Half
   }
-  public enum SpanPath { DC, ADC16, ADC12 }
+  /// <summary>
+  /// The DC path is the straight one, which bypasses the filter corrector (Straight, Bypass1).
+  /// </summary>
+  public enum SpanPath { DC, ADC16, ADC12, Straight = DC, Bypass1 = DC }
 }

@@ -1,4 +1,3 @@
-using Binstate;
 using BelnoLin.SchedulerDataTypes;
 using DALVIRA.Abstraction;
 using DALVIRA.SoftwareManager.Abstractions;
@@ -568,7 +567,7 @@ namespace BelnoLin.SystemState
         /// reset until the notification has run, or is set at once when no event is wanted. Callers
         /// can wait on ChangesHandled to learn that handlers have finished.
         /// </summary>
-        public void UpdateInternalValues(bool isevent)
+        public void UpdateInternalValues(bool isevent = false)
         {
             UpdateRBW_60dB();
             ChangesHandled.Reset();

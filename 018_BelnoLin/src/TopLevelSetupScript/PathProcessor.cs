@@ -2,7 +2,6 @@ using DALVIRA.Abstraction;
 using BelnoLin.SchedulerDataTypes;
 using BelnoLin.SystemState;
 using static BelnoLin.SchedulerDataTypes.SPAN_setup_enum;
-using Binstate;
 using DALVIRA.SoftwareManager.Abstractions;
 using System;
 using System.Linq;
