@@ -77,7 +77,7 @@ namespace BelnoLin.BlocksConfigurator
                 Base.systemState = systemState;
                 CheckInversion = systemState.CheckInversion;
                 /*Инициализация коэффициентов коррекции частотной характеристики*/
-                string[] fc16_lines = System.IO.File.ReadAllLines(@"BuildResources\fir16_n.txt");
+                string[] fc16_lines = System.IO.File.ReadAllLines(@"BuildResources/fir16_n.txt");
                 // The arrays are sized from the file, so the number of lines decides the table
                 // length. The filter correction block reads entries 0..60, so each file needs at
                 // least 61 lines.
@@ -96,7 +96,7 @@ namespace BelnoLin.BlocksConfigurator
                     _FiltCorr_Configurator.Reload_Sum16[i] = BitConverter.ToInt32(BitConverter.GetBytes(uint.Parse(arr[2])));
                 }
 
-                string[] fc12_lines = System.IO.File.ReadAllLines(@"BuildResources\fir12_n.txt");
+                string[] fc12_lines = System.IO.File.ReadAllLines(@"BuildResources/fir12_n.txt");
                 _FiltCorr_Configurator.Reload_Re12 = new int[fc12_lines.Length];
                 _FiltCorr_Configurator.Reload_Im12 = new int[fc12_lines.Length];
                 for (int i = 0; i < fc12_lines.Length; i++)
@@ -113,7 +113,7 @@ namespace BelnoLin.BlocksConfigurator
 
                 Action _genDefaultDCCoeffs = () =>
                 {
-                    string[] dc_measurement = System.IO.File.ReadAllLines(@"BuildResources\dc_measurement.txt");
+                    string[] dc_measurement = System.IO.File.ReadAllLines(@"BuildResources/dc_measurement.txt");
                     // The default file holds the reference input level on its first line and
                     // "frequency<TAB>amplitude" pairs on the rest. The amplitude is parsed with
                     // the invariant culture, the frequency with the current culture.
@@ -1767,8 +1767,28 @@ namespace BelnoLin.BlocksConfigurator
                 }
                 configReady.Set();
             }
-            [DllImport(@"BuildResources\gd.dll", CallingConvention = CallingConvention.Cdecl)]
-            public static extern void gd(double[] b, double[] a, double n, out double delay, out double w);
+            /// <summary>
+            /// Group delay, in samples, of the filter b(z)/a(z) at the frequency n in radians per
+            /// sample (w returns that frequency): the delay of the numerator less that of the
+            /// denominator, each Re(sum k*c_k*e^-jnk / sum c_k*e^-jnk). It does the work the
+            /// native Windows gd.dll did here.
+            /// </summary>
+            public static void gd(double[] b, double[] a, double n, out double delay, out double w)
+            {
+                static double Delay(double[] c, double n)
+                {
+                    System.Numerics.Complex sum = 0, ksum = 0;
+                    for (int k = 0; k < c.Length; k++)
+                    {
+                        var term = c[k] * System.Numerics.Complex.Exp(new System.Numerics.Complex(0, -n * k));
+                        sum += term;
+                        ksum += k * term;
+                    }
+                    return (ksum / sum).Real;
+                }
+                w = n;
+                delay = Delay(b, n) - Delay(a, n);
+            }
             private (uint qkd, uint qkc, uint qhold, int fa1, uint fb0, uint fstep, uint ffftlen,
                 uint tbypass, uint fbypass, uint dftps2, uint r4, uint vbwready, uint qhval, uint qstep,
                 uint r3, uint qbypass) VBW_VelnorexCalc(uint VBWmode, uint QPDmode, uint NFFT, double Fc, double Fs, uint qhold, uint qval, uint vbwready_in)
@@ -1910,8 +1930,7 @@ namespace BelnoLin.BlocksConfigurator
                 fa1 = (int)a;
                 fb0 = (uint)b;
                 double delay, w;
-                // The native routine returns the filter's group delay at normalised frequency 1.0,
-                // in samples.
+                // gd returns the filter's group delay at 1.0 radian per sample, in samples.
                 gd(new double[2] { b0aa, b0aa }, new double[2] { 1, a1aa }, 1.0, out delay, out w);
 
                 if(configurator.currentContainer.currentState.DetectorType != DetectorType.VideoBW)
