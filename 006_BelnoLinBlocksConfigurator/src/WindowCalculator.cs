@@ -40,10 +40,11 @@ namespace BelnoLin.BlocksConfigurator
 
         /// <summary>
         /// Static field initializers run in textual order, so _M is already 1024 when these arrays
-        /// are sized.
+        /// are built; they start as the grid the M setter makes (with r = 1), so a caller that
+        /// keeps M = 1024 gets the same windows as one that sets it.
         /// </summary>
-        private static double[] x = new double[M];
-        private static double[] xn = new double[M];
+        private static double[] x = Enumerable.Range(0, (int)_M).Select(i => (double)i / _M).ToArray();
+        private static double[] xn = (double[])x.Clone();
 
         /// <summary>
         /// Scales by the larger of |min| and max, so the peak magnitude becomes 1 and the sign

@@ -59,8 +59,8 @@ namespace BelnoLin.SchedulerAbstract
                     var FDB = BitConverter.GetBytes(FirstD);
                     to_write.AddRange(FDB);
                     // last_block_address comes from current_address, which is counted in bits, so
-                    // it is a bit offset added to a byte address.
-                    var LDB = BitConverter.GetBytes(_AXI_DMA_Descriptors.last_block_address + BASE_ADDRESS + AXI_DMA_shift);
+                    // it is turned into bytes before it is added to the byte address.
+                    var LDB = BitConverter.GetBytes(_AXI_DMA_Descriptors.last_block_address / 8 + BASE_ADDRESS + AXI_DMA_shift);
                     to_write.AddRange(LDB);
                     to_write.AddRange(new byte[64 - 24]);
                     to_write.AddRange(_AXI_DMA_Descriptors.data);
@@ -82,7 +82,7 @@ namespace BelnoLin.SchedulerAbstract
                     to_write.AddRange(MarkerB);
                     var FDB = BitConverter.GetBytes(FirstD);
                     to_write.AddRange(FDB);
-                    var LDB = BitConverter.GetBytes(_AXI_DMA_Descriptors.last_block_address + BASE_ADDRESS + AXI_DMA_shift);
+                    var LDB = BitConverter.GetBytes(_AXI_DMA_Descriptors.last_block_address / 8 + BASE_ADDRESS + AXI_DMA_shift);
                     to_write.AddRange(LDB);
                     to_write.AddRange(new byte[64 - 24]);
                     to_write.AddRange(_AXI_DMA_Descriptors.data);
@@ -128,7 +128,7 @@ namespace BelnoLin.SchedulerAbstract
             var FDB = BitConverter.GetBytes(FirstD);
             Buffer.BlockCopy(FDB, 0, bytes, MarkerB.Length, FDB.Length);
 
-            var LDB = BitConverter.GetBytes(_AXI_DMA_Descriptors.last_block_address + BASE_ADDRESS + AXI_DMA_shift);
+            var LDB = BitConverter.GetBytes(_AXI_DMA_Descriptors.last_block_address / 8 + BASE_ADDRESS + AXI_DMA_shift);
             Buffer.BlockCopy(LDB, 0, bytes, MarkerB.Length + FDB.Length, LDB.Length);
 
             Buffer.BlockCopy(_AXI_DMA_Descriptors.data, 0, bytes, 64, _AXI_DMA_Descriptors.data.Length);
