@@ -105,7 +105,7 @@ public class BelnoLinTests
     }
 
     [Fact]
-    public void HwConfigImageHasHeaderAndPredictedRegions()
+    public void ReadmeExampleWritesTheHwConfigImageWithHeaderAndPredictedRegions()
     {
         var image = ReadmeExample.WriteImage("BuildResources/system_state.json", "image.bin");
 
@@ -118,6 +118,8 @@ public class BelnoLinTests
         var layout = new BelnoLin.HostRepresentative.HostRepresentative().DDR_Configurator(descBytes, analogBytes, digitalBytes);
 
         var descriptors = DDR_Emulator._AXI_DMA_Descriptors;
+        // The first analog point's first digital point sends the window: NFFT 4-byte coefficients.
+        Assert.True(DDR_Emulator._Digital_Point_Data.Count > 4 * 1024);
         Assert.True((ulong)descriptors.Count <= descBytes && (ulong)DDR_Emulator._Analog_Point_Data.Count <= analogBytes
             && (ulong)DDR_Emulator._Digital_Point_Data.Count <= digitalBytes);
         Assert.Equal((int)(64 + layout[1] + layout[3]) + DDR_Emulator._Digital_Point_Data.Count, image.Length);
