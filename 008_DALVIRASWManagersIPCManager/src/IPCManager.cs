@@ -364,7 +364,8 @@ namespace DALVIRA.SWManagers.IPCManager
         private void Artifact_OnArtifactEvent(object _Sender, EventArgs _Args)
         {
             dynamic args = _Args;
-            if (args.ID == "FrontPanel")
+            // Only GUI event args carry an ID; others (such as 017's UpdateEvent) are not sent to the GUI.
+            if (_Args.GetType().GetProperty("ID") == null || args.ID == "FrontPanel")
             {
                 return;
             }
