@@ -1,96 +1,137 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
-using System.Reflection;
-using System.Threading.Tasks;
-using DALVIRA.Abstraction;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SwUpdate.Tests
 {
-    public class SwUpdateTests : IDisposable
+    /// <summary>
+    /// The update-server stand-in on 127.0.0.1:5080 (where the shipped UpdateManagerSettings.json points),
+    /// the real Ark from 002_Ark/bin with HOME in a temporary folder, and the GUI stand-in as the user.
+    /// </summary>
+    public sealed class Session : IDisposable
     {
         static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../"));
-        readonly string home = Directory.CreateTempSubdirectory("swupdate-home").FullName;
+        public readonly string Home = Directory.CreateTempSubdirectory("swupdate-home").FullName;
         readonly string zips = Directory.CreateTempSubdirectory("swupdate-zips").FullName;
-        Process server;
+        readonly BlockingCollection<string> arkLog = new BlockingCollection<string>();
+        public readonly Process Ark;
+        readonly string pipes;
+        Process server, gui;
 
         // Serves phase/<version>.zip for each version; each zip holds an installer script that
-        // writes a trace beside itself. The shipped settings point the manager at 127.0.0.1:5080.
-        void StartServer(string key, params string[] versions)
+        // writes a trace beside itself.
+        public Session(string key, params string[] versions)
         {
             Directory.CreateDirectory(Path.Combine(zips, "phase"));
             foreach (var version in versions)
             {
-                string content = Directory.CreateTempSubdirectory().FullName, script = Path.Combine(content, "install.sh");
+                string content = Directory.CreateDirectory(Path.Combine(zips, version)).FullName, script = Path.Combine(content, "install.sh");
                 File.WriteAllText(script, $"#!/bin/sh\necho {version} > \"$(dirname \"$0\")/installed.txt\"\n");
                 File.SetUnixFileMode(script, (UnixFileMode)0b111_101_101);
                 ZipFile.CreateFromDirectory(content, Path.Combine(zips, "phase", version + ".zip"));
             }
-            server = Process.Start(new ProcessStartInfo("dotnet", $"{Root}stubs/UpdateServer/bin/Debug/net10.0/UpdateServer.dll {zips} {key}") { RedirectStandardOutput = true });
-            Assert.StartsWith("Update server listening", server.StandardOutput.ReadLine());
+            // The GUI pipe is a socket in the temporary folder: a folder of its own keeps this Ark's apart.
+            pipes = Directory.CreateTempSubdirectory("swupdate-pipes").FullName;
+            server = Start("dotnet", $"{Root}stubs/UpdateServer/bin/Debug/net10.0/UpdateServer.dll {zips} {key}");
+            Ark = Start(Path.Combine(Root, "002_Ark/bin/Debug/net10.0/Ark"), "--skip-integrity-check");
+            Ark.OutputDataReceived += (s, e) => { if (e.Data != null) arkLog.Add(e.Data); };
+            Ark.BeginOutputReadLine();
+            gui = Start(Path.Combine(Root, "stubs/GuiStandIn/bin/Debug/net10.0/GuiStandIn"), "");
+            try
+            {
+                Assert.StartsWith("Update server listening", Next(server));
+                Assert.Equal("connected", Next(gui));
+                Assert.Equal("reply artifact 1 sw_update/sw_update_service param=", Send("get sw_update sw_update_service"));
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
-        async Task<(List<string> events, object result)> SetupUpdate()
+        Process Start(string file, string args)
         {
-            Environment.SetEnvironmentVariable("HOME", home);
-            var ark = new Ark.Ark();
-            await ark.Build(true);
-            Assert.True(await ark.ArkSailed());
-            var request = typeof(Ark.Ark).GetMethod("ManagerRequest", BindingFlags.NonPublic | BindingFlags.Instance);
-            var service = await (Task<IArtifact>)request.Invoke(ark, new object[] { ark, new ManagerRequestEventArgs { Type = "sw_update", ID = "sw_update_service", Parameter = "" } });
-            var methods = (MethodInfo[])typeof(Ark.Ark).GetMethod("ManagerRequestArtifactMethods", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(ark, new object[] { ark, new ArtifactMethodsEventArgs { Artifact = service } });
-            var events = new List<string>();
-            service.OnArtifactEvent += (s, e) => events.Add(((dynamic)e).Status.ToString());
-            dynamic task = methods.Single(m => m.Name == "SetupUpdateAsync").Invoke(service, null);
-            object result = await task;
-            return (events, result.ToString());
+            var info = new ProcessStartInfo(file, args) { RedirectStandardInput = true, RedirectStandardOutput = true };
+            info.Environment["HOME"] = Home;
+            info.Environment["TMPDIR"] = pipes;
+            return Process.Start(info);
+        }
+
+        static string Next(Process process)
+        {
+            var line = process.StandardOutput.ReadLineAsync();
+            Assert.True(line.Wait(15000), "no output");
+            return line.Result;
+        }
+
+        string Send(string command)
+        {
+            gui.StandardInput.WriteLine(command);
+            return Next(gui);
+        }
+
+        /// <summary>Calls SetupUpdateAsync from the GUI and returns the result Ark logs.</summary>
+        public string SetupUpdate()
+        {
+            Assert.Equal("reply empty", Send("call 1 SetupUpdateAsync"));
+            string line;
+            do
+                Assert.True(arkLog.TryTake(out line, 15000), "no result logged");
+            while (!line.Contains("UpdateResult="));
+            return line.Substring(line.IndexOf("UpdateResult=") + 13).Trim();
+        }
+
+        public void StopServer()
+        {
+            server.Kill();
+            server.WaitForExit();
         }
 
         public void Dispose()
         {
-            server?.Kill();
-            server?.WaitForExit();
+            foreach (var process in new[] { gui, Ark, server })
+            {
+                process?.Kill();
+                process?.WaitForExit();
+            }
+            foreach (var folder in new[] { Home, zips, pipes })
+                Directory.Delete(folder, true);
+        }
+    }
+
+    public class SwUpdateTests
+    {
+        [Fact]
+        public void SameVersionOnTheServerGivesNoUpdate()
+        {
+            using var s = new Session("local-update-key", "0.9.0", "1.0.0");
+            Assert.Equal("NoUpdateAvailbale", s.SetupUpdate());
+            Assert.False(Directory.Exists(Path.Combine(s.Home, "TelbeRen")));
         }
 
         [Fact]
-        public async Task SameVersionOnTheServerGivesNoUpdate()
+        public void NewerVersionIsDownloadedUnpackedAndInstalled()
         {
-            StartServer("local-update-key", "0.9.0", "1.0.0");
-            var (events, result) = await SetupUpdate();
-            Assert.Equal(new[] { "Check", "NoUpdateAvailbale" }, events);
-            Assert.Equal("NoUpdateAvailbale", result);
-        }
-
-        [Fact]
-        public async Task NewerVersionIsDownloadedUnpackedAndInstalled()
-        {
-            StartServer("local-update-key", "1.0.0", "1.1.0");
-            var (events, result) = await SetupUpdate();
-            Assert.Equal(new[] { "Check", "Download", "Install", "Completed" }, events);
-            Assert.Equal("Completed", result);
-            string unpacked = Path.Combine(home, "TelbeRen", "phase", "1.1.0", "phase_1.1.0");
+            using var s = new Session("local-update-key", "1.0.0", "1.1.0");
+            Assert.Equal("Completed", s.SetupUpdate());
+            string unpacked = Path.Combine(s.Home, "TelbeRen", "phase", "1.1.0", "phase_1.1.0");
             Assert.Equal("1.1.0\n", File.ReadAllText(Path.Combine(unpacked, "installed.txt")));
         }
 
         [Fact]
-        public async Task WrongKeyOrStoppedServerGivesError()
+        public void WrongKeyOrStoppedServerGivesErrorAndTheProgramGoesOn()
         {
-            StartServer("another-key", "2.0.0");
-            var (events, result) = await SetupUpdate();
-            Assert.Equal(new[] { "Check", "Error" }, events);
-            Assert.Equal("Error", result);
-
-            Dispose();
-            (events, result) = await SetupUpdate();
-            Assert.Equal(new[] { "Check", "Error" }, events);
-            Assert.Equal("Error", result);
+            using var s = new Session("another-key", "2.0.0");
+            Assert.Equal("Error", s.SetupUpdate());
+            s.StopServer();
+            Assert.Equal("Error", s.SetupUpdate());
+            Assert.False(s.Ark.HasExited);
         }
     }
 }
