@@ -74,10 +74,6 @@ namespace DALVIRA.HWManagers.XDMAManager
 
         private async Task<bool> privateInit()
         {
-            // With XDMAmock set to "1" no hardware is touched and init always reports success.
-            if ((Environment.GetEnvironmentVariable("XDMAmock") ?? "0").Equals("1"))
-                return await Task.FromResult(true);
-
             bool LRes;
             if (driver.IsInitialized())
             {
@@ -219,9 +215,6 @@ namespace DALVIRA.HWManagers.XDMAManager
         /// </summary>
         private bool TurnFSM(byte[] _Responce, byte[] _CUATSR)
         {
-            if ((Environment.GetEnvironmentVariable("XDMAmock") ?? "0").Equals("1"))
-                return true;
-
             bool LRes;
 
             // Error path: acknowledge the status, wait for the FSM to clear its status register,

@@ -346,7 +346,7 @@ namespace DALVIRA.HWManagers.XDMAManager
                     // fixed buffer, and a null dwFiltercoeff throws here.
                     unsafe
                     {
-                        fixed (ulong* addr = &m_pDspRegisters.LFiltercoeff.FixedElementField)
+                        fixed (ulong* addr = m_pDspRegisters.LFiltercoeff)
                         {
                             for (int i = 0; i < lc.dwFiltercoeff.Length; i++)
                             {
@@ -354,7 +354,7 @@ namespace DALVIRA.HWManagers.XDMAManager
                             }
                         }
 
-                        fixed (uint* addr = &m_pDspRegisters.LFiltercorrectorcoeffre.FixedElementField)
+                        fixed (uint* addr = m_pDspRegisters.LFiltercorrectorcoeffre)
                         {
                             for (int i = 0; i < lc.dwLFiltercorrectorcoeffre.Length; i++)
                             {
@@ -362,7 +362,7 @@ namespace DALVIRA.HWManagers.XDMAManager
                             }
                         }
 
-                        fixed (uint* addr = &m_pDspRegisters.LFiltercorrectorcoeffim.FixedElementField)
+                        fixed (uint* addr = m_pDspRegisters.LFiltercorrectorcoeffim)
                         {
                             for (int i = 0; i < lc.dwLFiltercorrectorcoeffim.Length; i++)
                             {
@@ -396,7 +396,7 @@ namespace DALVIRA.HWManagers.XDMAManager
                     m_pDspRegisters.LDemodInvTrueData = (uint) (lc.dwDemodInvTrueData ? 0xFFFFFFFF : 0x0);
                     unsafe
                     {
-                        fixed (uint* addr = &m_pDspRegisters.LDemodlpfreload.FixedElementField)
+                        fixed (uint* addr = m_pDspRegisters.LDemodlpfreload)
                         {
                             for (int i = 0; i < lc.dwLDemodlpfreload.Length; i++)
                             {
@@ -463,7 +463,7 @@ namespace DALVIRA.HWManagers.XDMAManager
             m_pDspRegisters.LDemodInvTrueData = (uint) (lc.dwDemodInvTrueData ? 0xFFFFFFFF : 0x0);
             unsafe
             {
-                fixed (uint* addr = &m_pDspRegisters.LDemodlpfreload.FixedElementField)
+                fixed (uint* addr = m_pDspRegisters.LDemodlpfreload)
                 {
                     for (int i = 0; i < lc.dwLDemodlpfreload.Length; i++)
                     {

@@ -11,7 +11,7 @@ namespace DALVIRA.HWManagers.XDMAManager
 	/// <summary>
 	/// Moves a block of 32-bit words from the node into a host array under a lock.
 	/// </summary>
-	public unsafe class DmaCore : IArtifact, ICoreSelector
+	public class DmaCore : IArtifact, ICoreSelector
 	{
 		public string Type => "ipcores";
 		public string ID => "dma";
@@ -64,7 +64,7 @@ namespace DALVIRA.HWManagers.XDMAManager
         public bool IsInited => initTask?.GetAwaiter().GetResult()??false;
 
 		[MethodMark]
-		public int DmaToHost(ref int[] Data)
+		public unsafe int DmaToHost(ref int[] Data)
 		{
 			// syncRoot is created only by a successful init, so calling this before Init throws on
 			// lock rather than reaching the log line.

@@ -22,6 +22,13 @@ namespace DALVIRA.HWManagers.XDMAManager
         /// In TimePath mode data get from "pNcongen -> pDecimFirFilter -> tpNco -> tpFir", and data from USB interrupt to memory
         /// </summary>
         DspInTimePathMode = 1, // Режим мимо FFT
+
+        /// <summary>
+        /// The demodulator's names for the same two paths: decomposition goes through the FFT,
+        /// processing goes past it.
+        /// </summary>
+        DspDecompositionMode = DspInFFTmode,
+        DspProcessingMode = DspInTimePathMode,
     }
 
     /// <summary>

@@ -57,6 +57,14 @@ namespace DALVIRA.HWManagers.XDMAManager
                 driver.Read(nodeParam, 0x40, pBuffer, 0x40, 0x40);
         }
         /// <summary>
+        /// Sets one mux select word in the register image; WriteMux sends it.
+        /// </summary>
+        [MethodMark]
+        internal unsafe void SetMux(int index, uint value)
+        {
+            register.MIMux[index] = value;
+        }
+        /// <summary>
         /// Транзакция инициализации
         /// </summary>
         [MethodMark]

@@ -1,4 +1,5 @@
 using DALVIRA.Abstraction;
+using DALVIRA.HWManagers.Common;
 using DALVIRA.HWManagers.XDMAManager;
 using DALVIRA.HWManagers.XDMAManager.DriverUtils;
 using DALVIRA.HWManagers.XDMAManager.Factory;
@@ -6,6 +7,7 @@ using DALVIRA.HWManagers.XDMAManager.Wrapper;
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -50,9 +52,9 @@ namespace DALVIRA.HWManagers.XDMAManager
             // XDMAmock=1 selects the local map; an unset variable counts as "0".
             var environmentXDMAMock = Environment.GetEnvironmentVariable("XDMAmock") ?? "0";
             if (environmentXDMAMock.Equals("1"))
-                NodeList.CurrentReader.ReadFromXml(@"BuildResources\local_current.XML");
+                NodeList.CurrentReader.ReadFromXml(Path.Combine(AppContext.BaseDirectory, "BuildResources", "local_current.XML"));
             else
-                NodeList.CurrentReader.ReadFromXml(@"BuildResources\current.XML");
+                NodeList.CurrentReader.ReadFromXml(Path.Combine(AppContext.BaseDirectory, "BuildResources", "current.XML"));
             TaskFactory tf = new TaskFactory();
             // Init is started and not awaited: the constructor returns in no particular state, and
             // exceptions stay in the dropped task.

@@ -42,6 +42,24 @@ namespace DALVIRA.HWManagers.XDMAManager.DriverUtils
     }
 
     /// <summary>
+    /// One core of the node map: its bus, its name and its address on that bus.
+    /// </summary>
+    public class IPCore
+    {
+        public string Bus;
+        public string Name;
+        public UInt64 Address;
+    }
+
+    /// <summary>
+    /// The firmware version attributes of the node map.
+    /// </summary>
+    public struct PcieDeviceVersion
+    {
+        public string Vivado, Host, Time, Date, sw, hw;
+    }
+
+    /// <summary>
     /// ключ поиска, словоря для соответствия баров
     /// </summary>
     public struct NodeKey : IComparable<NodeKey>
@@ -143,6 +161,8 @@ namespace DALVIRA.HWManagers.XDMAManager.DriverUtils
         public string Type => "xdma";
 
         public string ID => "nodelist";
+
+        public string Parameter => "";
 
         private NodeList()
         {

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using DALVIRA.Abstraction;
+using DALVIRA.HWManagers.Common;
 using DALVIRA.HWManagers.XDMAManager.DriverUtils;
 using NLog;
 

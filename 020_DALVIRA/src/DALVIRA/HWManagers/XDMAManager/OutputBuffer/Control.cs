@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using DALVIRA.Abstraction;
+using DALVIRA.HWManagers.Common;
 using DALVIRA.HWManagers.XDMAManager.DriverUtils;
 using NLog;
 
