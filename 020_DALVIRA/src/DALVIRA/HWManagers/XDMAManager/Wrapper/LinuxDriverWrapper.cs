@@ -34,8 +34,6 @@ namespace DALVIRA.HWManagers.XDMAManager.Wrapper
         public LinuxDriverWrapper(string devicePrefix)
         {
             prefix = devicePrefix;
-            if (Open(BarType.USER) < 0)
-                Log.Error("Can't open {0}_user", prefix);
         }
 
         private static string FileSuffix(BarType bar) => bar switch
