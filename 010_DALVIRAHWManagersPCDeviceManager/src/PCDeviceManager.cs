@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Collections.Generic;
-using ArkAbstraction;
 using DALVIRA.Abstraction;
 using NLog;
 using System.Threading.Tasks;
@@ -59,6 +58,7 @@ namespace DALVIRA.HWManagers.PCDeviceManager
             {
                 this.m_State = value;
                 artifactStateActor?.Invoke(this, new ManagerEventArgs() { State = this.m_State });
+                OnManagerStateChanged?.Invoke(this, new ManagerEventArgs() { State = this.m_State });
             }
         }
 
@@ -69,8 +69,9 @@ namespace DALVIRA.HWManagers.PCDeviceManager
         internal async Task Init()
         {
             var a = Assembly.GetExecutingAssembly().ExportedTypes;
-            // Setting State also invokes the state delegate, so the host sees Creating, Created
-            // and Working in that order.
+            // Setting State also invokes the state delegate and raises OnManagerStateChanged, so the
+            // host sees Creating, Created and Working in that order (a change raised before Ark
+            // subscribes is not heard).
             State = ManagerState.Creating;
             Log.Debug("Gathering core realisations");
             foreach (Type t in a)

@@ -1,10 +1,8 @@
 using System;
 using DALVIRA.Abstraction;
 using DALVIRA.HWManagers.Common;
-using Ark = ArkAbstraction;
 using Dalvira = DALVIRA.Abstraction;
 
-using static DALVIRA.HWManagers.Common.GenericMethodGenerator;
 using System.Runtime.InteropServices;
 
 namespace DALVIRA.HWManagers.PCDeviceManager
