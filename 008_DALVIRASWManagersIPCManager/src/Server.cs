@@ -9,9 +9,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 
-using Ark;
-using Ark.AppLaunch;
-
 namespace DALVIRA.SWManagers.IPCManager
 {
     public delegate void PackReceived(IServerTransport _Sender, PackEventArgs _Args);
@@ -224,6 +221,7 @@ namespace DALVIRA.SWManagers.IPCManager
                 l_Pool.Item2.PackType = 0x02;
                 l_Pool.Item2.PackData = new PackSerializeableData(
                         BitConverter.GetBytes((ushort)_ErrorCode));
+                l_Pool.Item2.PackDataLength = sizeof(ushort);
             
                 ServerPack.lastPackNumber++;
                 l_Pool.Item2.PackNumber = ServerPack.lastPackNumber;
