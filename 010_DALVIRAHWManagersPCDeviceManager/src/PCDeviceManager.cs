@@ -73,6 +73,8 @@ namespace DALVIRA.HWManagers.PCDeviceManager
             // host sees Creating, Created and Working in that order (a change raised before Ark
             // subscribes is not heard).
             State = ManagerState.Creating;
+            // The native StreamAudioPlayer library logs into NLog from here on.
+            NativeLoggerWrapper.Instance.Init();
             Log.Debug("Gathering core realisations");
             foreach (Type t in a)
             {

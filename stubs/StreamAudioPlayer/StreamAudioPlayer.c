@@ -1,8 +1,8 @@
 /*
  * Stand-in for StreamAudioPlayer.dll, the maker's native library (not available): the stream
  * buffer and its readers that 020's OutputBuffer and 010's player share, and the log callback
- * that 007's NativeLoggerWrapper sets. Built with gcc into libStreamAudioPlayer.dll.so, the name
- * .NET probes on Linux for "StreamAudioPlayer.dll".
+ * that 007's NativeLoggerWrapper sets; the player functions are in Player.c. Built with gcc into
+ * libStreamAudioPlayer.dll.so, the name .NET probes on Linux for "StreamAudioPlayer.dll".
  *
  * A buffer is a byte ring of `size` bytes. Appended data goes after what was appended before;
  * each reader keeps its own position, starts at the buffer's end when created or reset, and
@@ -29,7 +29,7 @@ typedef struct {
     uint64_t position;
 } stream_reader;
 
-static void log_text(uint8_t level, const char *text)
+void log_text(uint8_t level, const char *text)
 {
     if (logger)
         logger(level, text);
@@ -38,6 +38,7 @@ static void log_text(uint8_t level, const char *text)
 void SetLogger(log_fn fn)
 {
     logger = fn;
+    log_text(2, "StreamAudioPlayer: log callback set");
 }
 
 stream_buffer *CreateBuffer(uint32_t size, uint32_t blockSize)
