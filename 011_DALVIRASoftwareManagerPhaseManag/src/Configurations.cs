@@ -1,6 +1,5 @@
 using DALVIRA.Abstraction;
 using DALVIRA.SoftwareManager.Abstractions;
-using DALVIRA.Utils;
 using Newtonsoft.Json;
 using NLog;
 using System;

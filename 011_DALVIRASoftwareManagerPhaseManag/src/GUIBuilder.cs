@@ -282,7 +282,7 @@ namespace DALVIRA.SoftwareManager.PhaseManager
         /// Sends a data to the gui, prior checks if subscriber is subscribed
         /// </summary>
         [SWManagerMethod]
-        public void OutputToGUI(string id, byte eventtype, IDictionary<(uint GUKobjectID, uint DALVIRACode), ICollection<object[]>> data, bool throughSharedMemory)
+        public void OutputToGUI(string id, byte eventtype, IDictionary<(uint GUKobjectID, uint DALVIRACode), ICollection<object[]>> data, bool throughSharedMemory = false)
         {
             // Output is silently dropped until the GUI has been requested.
             if (IsGuiRequested) {

@@ -45,6 +45,32 @@ namespace DALVIRA.SoftwareManager.PhaseManager
         }
 
         /// <summary>
+        /// Takes the type code from T: the UIPropertyType of its element, with the array marker for
+        /// lists and arrays (List&lt;string&gt; gives 0xFF80).
+        /// </summary>
+        public UIElementProperty(long identificator, string name, T val) : this(identificator, name, val, TypeCode(typeof(T))) { }
+
+        static long TypeCode(System.Type t)
+        {
+            var element = t.IsArray ? t.GetElementType() : t.IsGenericType ? t.GetGenericArguments()[0] : null;
+            if (element != null)
+                return (long)UIPropertyType.uipArrayOffset | TypeCode(element);
+            return (long)(System.Type.GetTypeCode(t) switch
+            {
+                System.TypeCode.Byte => UIPropertyType.uipByte,
+                System.TypeCode.Int16 => UIPropertyType.uipInt16,
+                System.TypeCode.UInt16 => UIPropertyType.uipUInt16,
+                System.TypeCode.Int32 => UIPropertyType.uipInt32,
+                System.TypeCode.UInt32 => UIPropertyType.uipUInt32,
+                System.TypeCode.Int64 => UIPropertyType.uipInt64,
+                System.TypeCode.UInt64 => UIPropertyType.uipUInt64,
+                System.TypeCode.Double => UIPropertyType.uipDouble,
+                System.TypeCode.Boolean => UIPropertyType.uipBool,
+                _ => UIPropertyType.uipString
+            });
+        }
+
+        /// <summary>
         /// Hidden from JSON so the value is written only once, under the key "ID", which returns
         /// the same field.
         /// </summary>
@@ -81,6 +107,12 @@ namespace DALVIRA.SoftwareManager.PhaseManager
             _style = style;
             _hotkey = hotkey;
         }
+
+        /// <summary>
+        /// Without a style, the item takes the default style of its UI type.
+        /// </summary>
+        public UIElementItem(long identificator, string name, long type, long parent_id)
+            : this(identificator, name, type, parent_id, DALVIRA.SoftwareManager.Abstractions.UIStyleAttribute.GetStyle((DALVIRA.SoftwareManager.Abstractions.UITypeEnum)type)) { }
 
         public uint HotKey => _hotkey;
         public ushort Style => _style;

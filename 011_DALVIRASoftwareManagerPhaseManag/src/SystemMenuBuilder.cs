@@ -1,6 +1,5 @@
 using DALVIRA.Abstraction;
 using DALVIRA.SoftwareManager.Abstractions;
-using DALVIRA.SoftwareManager.JsonTypes;
 using DALVIRA.SoftwareManager.PhaseManager.SystemMenu;
 using NLog;
 using System;

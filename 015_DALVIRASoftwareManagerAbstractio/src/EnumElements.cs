@@ -253,7 +253,9 @@ namespace DALVIRA.SoftwareManager.Abstractions
     {
         Window,
         ODD,
-        Both
+        Both,
+        // The names PhaseManager uses: a message goes to the footer only, an async one to the window only.
+        message = ODD, async = Window
     }
 
     public enum NFFT
