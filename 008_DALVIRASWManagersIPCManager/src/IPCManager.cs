@@ -260,14 +260,15 @@ namespace DALVIRA.SWManagers.IPCManager
                         {
                             _Container.WriteUShort(j);
                             _Container.WriteUTF8String(methodParameters[j].Name);
-                            if (methodParameters[j].ParameterType.GenericTypeArguments.Length > 0)
+                            // A nullable parameter (int? timeout) travels as its value type.
+                            var parameterType = Nullable.GetUnderlyingType(methodParameters[j].ParameterType) ?? methodParameters[j].ParameterType;
+                            if (parameterType.GenericTypeArguments.Length > 0)
                             {
                                 WriteParameterType(_Container, "double[]");
                             }
                             else
                             {
                                 // An enum parameter travels as its underlying integer type.
-                                var parameterType = methodParameters[j].ParameterType;
                                 WriteParameterType(_Container, (parameterType.IsEnum ? Enum.GetUnderlyingType(parameterType) : parameterType).Name);
                             }
                         }
@@ -734,6 +735,7 @@ namespace DALVIRA.SWManagers.IPCManager
         private object ReadParameter(PackDataContainer _container, byte _parameterType, byte isArray, Type paramReflectedType)
         {
             Log.Trace("ReadParameter Started", _container, _parameterType);
+            paramReflectedType = Nullable.GetUnderlyingType(paramReflectedType) ?? paramReflectedType;
             switch(isArray)
             {
                 case 0:

@@ -29,7 +29,7 @@ namespace DALVIRA.SoftwareManager.PhaseManager
 
         public void Init()
         {
-            foreach (SpanModeEnum mode in Enum.GetValues(typeof(SpanModeEnum)))
+            foreach (var mode in new[] { SpanModeEnum.SweptSpan, SpanModeEnum.ZeroSpan })
                 AvailableConfigurations.Add(new CrateConfiguration(mode, uniqueSource));
             CurrentConfiguration = AvailableConfigurations.First();
         }
@@ -73,7 +73,7 @@ namespace DALVIRA.SoftwareManager.PhaseManager
                 settings.RemoveAt(1);
             foreach (var (tab, caption, name, dimension, value) in settings)
             {
-                var property = new WrappedProperty<double>(new NeutralizablePhysicalValue(FrequencyUnit, dimension, value), mode + name);
+                var property = new WrappedProperty<double>(new NeutralizablePhysicalValue(FrequencyUnit, dimension, value), ID.Replace(" ", "") + name);
                 property.UpdateAction = neutral => property.Value.Value = property.Value.Dimension.FromNeutral(neutral);
                 ui.UIs.Add(new UIProperty(uniqueSource.UniqueID, tab, caption, property));
             }

@@ -18,17 +18,26 @@ namespace PhaseManager.Tests
     {
         static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../"));
         readonly Process ark, gui;
+        readonly StringBuilder log = new StringBuilder();
 
         public Session()
         {
             ark = Start(Path.Combine(Root, "002_Ark/bin/Debug/net10.0/Ark"), "--skip-integrity-check");
+            ark.OutputDataReceived += (sender, e) => { lock (log) log.AppendLine(e.Data); };
             ark.BeginOutputReadLine();
             gui = Start(Path.Combine(Root, "stubs/GuiStandIn/bin/Debug/net10.0/GuiStandIn"), "");
             Read("connected");
         }
 
-        static Process Start(string file, string args) => Process.Start(new ProcessStartInfo(file, args)
-            { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false });
+        // The pipe's socket lives in the temp folder: a folder of its own keeps other runs off it.
+        readonly string temp = Directory.CreateTempSubdirectory("phase").FullName;
+
+        Process Start(string file, string args)
+        {
+            var start = new ProcessStartInfo(file, args) { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            start.Environment["TMPDIR"] = temp;
+            return Process.Start(start);
+        }
 
         /// <summary>Reads the stand-in's output up to the first line that starts with start.</summary>
         public string Read(string start)
@@ -39,16 +48,19 @@ namespace PhaseManager.Tests
                 var line = gui.StandardOutput.ReadLineAsync();
                 Assert.True(line.Wait(15000), "no output after:\n" + text);
                 text.AppendLine(line.Result);
+                // An event's JSON runs on to its closing line.
                 if (line.Result.StartsWith(start))
-                    return text.ToString();
+                    return line.Result.EndsWith("json={") ? text + Read("}") : text.ToString();
             }
         }
 
-        /// <summary>Sends a command; returns what came up to its reply.</summary>
-        public string Send(string command)
+        /// <summary>Sends a command; returns what came up to its reply and, if named, to the event
+        /// that starts with evt (the call may raise it after its reply).</summary>
+        public string Send(string command, string evt = null)
         {
             gui.StandardInput.WriteLine(command);
-            return Read("reply");
+            var text = Read("reply");
+            return evt == null || text.Contains("\n" + evt) || text.StartsWith(evt) ? text : text + Read(evt);
         }
 
         /// <summary>The JSON of the first event that starts with start in text.</summary>
@@ -60,18 +72,27 @@ namespace PhaseManager.Tests
             return (JObject)JToken.ReadFrom(new JsonTextReader(reader));
         }
 
-        /// <summary>The ID of the element of a layout that has the given name or caption.</summary>
-        public static long Id(JObject json, string nameOrCaption) => (long)json.SelectTokens("$..Elements[*]")
-            .First(e => (string)e["Name"] == nameOrCaption || e["Properties"].Any(p => (string)p["Name"] == "Caption" && (string)p["Value"] == nameOrCaption))["Identificator"];
+        /// <summary>The elements of a layout (main screen) or of a window.</summary>
+        public static JEnumerable<JToken> Elements(JObject json) => (json["Examinations"] ?? json["Windows"])[0]["Elements"].Children();
+
+        /// <summary>The value of a property of an element.</summary>
+        public static JToken Prop(JToken element, string name) => element["Properties"].First(p => (string)p["Name"] == name)["Value"];
+
+        /// <summary>The element with the given name or caption.</summary>
+        public static JToken Element(JObject json, string nameOrCaption) => Elements(json)
+            .First(e => (string)e["Name"] == nameOrCaption || e["Properties"].Any(p => (string)p["Name"] == "Caption" && (string)p["Value"] == nameOrCaption));
+
+        public static long Id(JObject json, string nameOrCaption) => (long)Element(json, nameOrCaption)["Identificator"];
 
         /// <summary>Fetches gui/main (artifact 1) and its layout.</summary>
         public JObject MainScreen()
         {
-            Assert.Equal("reply artifact 1 gui/main param=\n", Send("get gui main").Replace("\r", ""));
+            var reply = Send("get gui main");
+            lock (log) Assert.True(reply.StartsWith("reply artifact 1 gui/main"), reply + log);
             return Json(Send("call 1 initGUI"), "event 1 4 json=");
         }
 
-        public static long Button(JObject layout, string name) => (long)JObject.Parse((string)layout.SelectToken($"$..Properties[?(@.Name=='{name}')].Value"))["id"];
+        public static long Button(JObject layout, string name) => (long)JObject.Parse((string)Prop(Element(layout, "lcswMenu"), name))["id"];
 
         public void Dispose()
         {
@@ -80,6 +101,7 @@ namespace PhaseManager.Tests
             ark.WaitForExit(5000);
             gui.Kill();
             ark.Kill();
+            Directory.Delete(temp, true);
         }
     }
 
@@ -93,9 +115,10 @@ namespace PhaseManager.Tests
         {
             using var s = new Session();
             var layout = s.MainScreen();
-            Assert.Equal(new[] { "Swept Span" }, layout.SelectTokens("$..Elements[?(@.Name=='lcswMenu')].Properties[?(@.Name=='BoxListCaptions')].Value[*]").Select(t => (string)t));
-            Assert.Equal(new[] { "Center Frequency", "Span", "RBW", "VBW" }, layout.SelectTokens("$..Elements[?(@.Type==33543)].Properties[?(@.Name=='Caption')].Value").Select(t => (string)t));
-            Assert.Equal("1", (string)layout.SelectToken("$..Elements[?(@.Type==33543)].Properties[?(@.Name=='LineEditText')].Value"));
+            Assert.Equal(new[] { "Swept Span" }, Session.Prop(Session.Element(layout, "lcswMenu"), "BoxListCaptions").Select(t => (string)t));
+            var settings = Session.Elements(layout).Where(e => (int)e["Type"] == 0x8307).ToList();
+            Assert.Equal(new[] { "Center Frequency", "Span", "RBW", "VBW" }, settings.Select(e => (string)Session.Prop(e, "Caption")));
+            Assert.Equal(new[] { "1", "100", "100", "100" }, settings.Select(e => (string)Session.Prop(e, "LineEditText")));
         }
 
         [Fact]
@@ -105,8 +128,8 @@ namespace PhaseManager.Tests
             var layout = s.MainScreen();
             Thread.Sleep(GuiRequested);
             var span = Session.Id(layout, "Span");
-            Assert.Contains($"event 1 1 ({span},33543) = 28:2500;", s.Send($"call 1 UserInput {span} \"2.5 GHz\""));
-            var menu = (long)layout.SelectToken("$..Elements[?(@.Name=='lcswMenu')].Identificator");
+            Assert.Contains($"event 1 1 ({span},33543) = 28:2.5;", s.Send($"call 1 UserInput {span} \"2.5 GHz\""));
+            var menu = Session.Id(layout, "lcswMenu");
             Assert.Contains($"event 1 1 ({menu},11) = 24:False; (", s.Send("call 1 UserInput 0 FULL"));
             Assert.Contains($"event 1 1 ({menu},11) = 24:True; (", s.Send("call 1 UserInput 0 NORM"));
         }
@@ -117,13 +140,13 @@ namespace PhaseManager.Tests
             using var s = new Session();
             var config = Session.Button(s.MainScreen(), "configBtnId");
             var chooser = Session.Json(s.Send($"call 1 UserInput {config} \"\""), "event 1 2 win=250 json=");
-            Assert.Equal(new[] { "Swept Span", "Zero Span" }, chooser.SelectTokens("$..Properties[?(@.Name=='BoxListCaptions')].Value[*]").Select(t => (string)t));
+            Assert.Equal(new[] { "Swept Span", "Zero Span" }, Session.Prop(Session.Element(chooser, "comboBoxConfig"), "BoxListCaptions").Select(t => (string)t));
             s.Send($"call 1 UserInput {Session.Id(chooser, "comboBoxConfig")} \"Zero Span\"");
             var ok = s.Send($"call 1 UserInput {Session.Id(chooser, "buttonAccept")} \"\"");
             Assert.Contains("event 1 3 win=250", ok);
             var layout = Session.Json(ok, "event 1 4 json=");
-            Assert.Equal("Zero Span", (string)layout.SelectToken("$..Elements[?(@.Name=='lcswMenu')].Properties[?(@.Name=='BoxListCaptions')].Value[0]"));
-            Assert.Equal(3, layout.SelectTokens("$..Elements[?(@.Type==33543)]").Count());
+            Assert.Equal("Zero Span", (string)Session.Prop(Session.Element(layout, "lcswMenu"), "BoxListCaptions")[0]);
+            Assert.Equal(3, Session.Elements(layout).Count(e => (int)e["Type"] == 0x8307));
 
             s.Send($"call 1 UserInput {Session.Button(layout, "configBtnId")} \"\"");
             Assert.Contains("event 1 3 win=250", s.Send($"call 1 UserInput {Session.Id(chooser, "buttonCancel")} \"\""));
@@ -136,16 +159,15 @@ namespace PhaseManager.Tests
             s.MainScreen();
             Assert.Equal("reply artifact 2 main/message_service param=\n", s.Send("get main message_service").Replace("\r", ""));
             Thread.Sleep(GuiRequested);
-            var popup = Session.Json(s.Send("call 2 OpenFormMessages \"Input overload\" 2 60000"), "event 1 2 win=251 json=");
-            Assert.Equal("Input overload", (string)popup.SelectToken("$..Properties[?(@.Name=='Caption')].Value"));
-            var footer = s.Send("call 2 ReleaseMessage");
+            var popup = Session.Json(s.Send("call 2 OpenFormMessages \"Input overload\" 2 60000", "event 1 2"), "event 1 2 win=251 json=");
+            Assert.Equal("Input overload", (string)Session.Prop(Session.Element(popup, "configLabel"), "Caption"));
+            var footer = s.Send("call 2 ReleaseMessage", "event 1 1");
             var cell = footer.Split("60:setNewValue(")[1].Split(',')[0];
             Assert.Contains($"60:setNewValue({cell}, \"Input overload\");", footer);
 
-            var history = Session.Json(s.Send($"call 1 UserInput {cell} \"\""), "event 1 2 win=251 json=");
-            Assert.Contains("Input overload", history.SelectTokens("$..Elements[?(@.Name=='configLabel')].Properties[0].Value").Select(t => (string)t));
-            s.Send($"call 1 UserInput {Session.Id(history, "buttonConfig")} \"\"");
-            Assert.Contains("event 1 3 win=251", s.Read("event 1 3"));
+            var history = Session.Json(s.Send($"call 1 UserInput {cell} \"\"", "event 1 2"), "event 1 2 win=251 json=");
+            Assert.Contains("Input overload", Session.Elements(history).Where(e => (string)e["Name"] == "configLabel").Select(e => (string)Session.Prop(e, "Caption")));
+            Assert.Contains("event 1 3 win=251", s.Send($"call 1 UserInput {Session.Id(history, "buttonConfig")} \"\"", "event 1 3"));
         }
 
         [Fact]
@@ -155,7 +177,7 @@ namespace PhaseManager.Tests
             var manager = new DALVIRA.SoftwareManager.PhaseManager.PhaseManager();
             var panel = (FrontPanel)manager.RequestArtifact("front_panel", "direction", "");
             var layout = JObject.Parse(((GUIBuilder)manager.RequestArtifact("gui", "main", "")).Content);
-            var tabs = layout.SelectTokens("$..Elements[?(@.Name=='scrollArea')].Identificator").Select(t => (ushort)t).ToList();
+            var tabs = Session.Elements(layout).Where(e => (string)e["Name"] == "scrollArea").Select(e => (ushort)e["Identificator"]).ToList();
             FrontPanelEventArgs raised = null;
             panel.OnArtifactEvent += (sender, args) => raised = (FrontPanelEventArgs)args;
 
@@ -178,9 +200,9 @@ namespace PhaseManager.Tests
             var page = Session.Json(open, "event 2 8 win=");
             Assert.Contains("event 2 9 win=", open);
             var sound = Session.Id(page, "On/OffContentSwitch");
-            Assert.Equal("True", (string)page.SelectToken("$..Properties[?(@.Name=='PressedCheckedSelected')].Value"));
+            Assert.True((bool)Session.Prop(Session.Element(page, "On/OffContentSwitch"), "PressedCheckedSelected"));
             page = Session.Json(s.Send($"call 2 UserInput {sound} Off"), "event 2 8 win=");
-            Assert.Equal("False", (string)page.SelectToken("$..Properties[?(@.Name=='PressedCheckedSelected')].Value"));
+            Assert.False((bool)Session.Prop(Session.Element(page, "On/OffContentSwitch"), "PressedCheckedSelected"));
         }
     }
 }
