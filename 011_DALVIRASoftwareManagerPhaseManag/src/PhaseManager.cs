@@ -128,7 +128,7 @@ namespace DALVIRA.SoftwareManager.PhaseManager
 
         /// <summary>
         /// The operator message: null opens the message history, "&gt;close&lt;" closes the open
-        /// window (message or configuration chooser), any other text pops up.
+        /// window (message or configuration chooser).
         /// </summary>
         internal string Message
         {
@@ -144,7 +144,7 @@ namespace DALVIRA.SoftwareManager.PhaseManager
                     return;
                 }
                 message = value;
-                messages.OpenFormMessages(value, value == null ? MessageType.async : MessageType.Both);
+                messages.OpenFormMessages(value, MessageType.async);
             }
         }
 
