@@ -6,8 +6,8 @@ namespace Ark
 {
     enum ArkState
     {
-        Error,
-        Ready
+        Ready,
+        Error
     }
 
     /// <summary>
