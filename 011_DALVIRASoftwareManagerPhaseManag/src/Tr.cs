@@ -48,6 +48,9 @@ namespace DALVIRA.SoftwareManager.PhaseManager
         public static string boxSound = "Sound";
         public static string controlSound = "On/Off";
 
+        public static string boxSwUpdate = "Software Update";
+        public static string controlSwUpdate = "Check For Update";
+
         public static string controlBack = "Back";
         public static string controlGRIB = "GRIB";
         public static string controlSCPI = "SCPI";

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Text.RegularExpressions;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,7 +47,6 @@ namespace SwUpdate.Tests
             {
                 Assert.StartsWith("Update server listening", Next(server));
                 Assert.Equal("connected", Next(gui));
-                Assert.Equal("reply artifact 1 sw_update/sw_update_service param=", Send("get sw_update sw_update_service"));
             }
             catch
             {
@@ -70,16 +70,22 @@ namespace SwUpdate.Tests
             return line.Result;
         }
 
-        string Send(string command)
+        /// <summary>Sends a command and returns the stand-in's lines up to the first that holds until.</summary>
+        public string Send(string command, string until = "reply")
         {
             gui.StandardInput.WriteLine(command);
-            return Next(gui);
+            string text = "", line;
+            do
+                text += (line = Next(gui)) + "\n";
+            while (!line.Contains(until));
+            return text;
         }
 
         /// <summary>Calls SetupUpdateAsync from the GUI and returns the result Ark logs.</summary>
         public string SetupUpdate()
         {
-            Assert.Equal("reply empty", Send("call 1 SetupUpdateAsync"));
+            Assert.Equal("reply artifact 1 sw_update/sw_update_service param=\n", Send("get sw_update sw_update_service"));
+            Assert.Equal("reply empty\n", Send("call 1 SetupUpdateAsync"));
             string line;
             do
                 Assert.True(arkLog.TryTake(out line, 15000), "no result logged");
@@ -132,6 +138,20 @@ namespace SwUpdate.Tests
             s.StopServer();
             Assert.Equal("Error", s.SetupUpdate());
             Assert.False(s.Ark.HasExited);
+        }
+
+        [Fact]
+        public void SystemMenuUpdateButtonShowsTheStatusOnItsLabel()
+        {
+            using var s = new Session("local-update-key", "1.0.0");
+            Assert.StartsWith("reply artifact 1 gui/main", s.Send("get gui main"));
+            string system = Regex.Match(s.Send("call 1 initGUI"), @"systemmenuBtnId.*?id\\"":(\d+)", RegexOptions.Singleline).Groups[1].Value;
+            Assert.StartsWith("reply artifact 2 gui/system", s.Send("get gui system"));
+            string page = s.Send($"call 1 UserInput {system} \"\"");
+            string update = Regex.Match(page, @"""Identificator"": (\d+),\s*""Name"": ""ButtonCheck For Update""").Groups[1].Value;
+            string status = s.Send($"call 2 UserInput {update} \"\"", "NoUpdateAvailbale");
+            Assert.Matches(@"event 2 1 \(\d+,32768\) = 3:Check: Check For Update\.\.\.;\n(reply empty\n)?"
+                + @"event 2 1 \(\d+,32768\) = 3:NoUpdateAvailbale: Currently No Updates Available\.;\n$", status);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DALVIRA.SoftwareManager.Abstractions;
+using DALVIRA.SoftwareManager.PhaseManager.SystemMenu.Handlers.SwUpdate;
 using DALVIRA.SoftwareManager.PhaseManager.SystemMenu.Volume;
 using DALVIRA.SoftwareManager.SWMPrimitives;
 using Newtonsoft.Json;
@@ -7,14 +8,17 @@ using Newtonsoft.Json;
 namespace DALVIRA.SoftwareManager.PhaseManager.SystemMenu
 {
     /// <summary>
-    /// The system menu page: its title and the sound switch, whose property drives the volume.
+    /// The system menu page: its title, the sound switch, whose property drives the volume, and the
+    /// software update button, which checks for an update and shows its status on the label beside it.
     /// IDs are taken once, so every build of the page keeps them.
     /// </summary>
     public class SystemMenu
     {
         private readonly SystemMenuBuilder builder;
-        private readonly long rootId, titleId, soundBoxId, soundSwitchId;
+        private readonly long rootId, titleId, soundBoxId, soundSwitchId, updateBoxId, updateButtonId;
+        private readonly uint updateLabelId;
         private readonly WrappedProperty<OnOff> sound;
+        private readonly WrappedProperty<bool> update;
         private readonly VolumeController volume = new VolumeController();
 
         public uint SystemPageId { get; }
@@ -35,6 +39,12 @@ namespace DALVIRA.SoftwareManager.PhaseManager.SystemMenu
                 volume.SetValue(value == OnOff.On ? 100 : 0);
                 Rebuild();
             };
+            updateBoxId = uniqueSource.UniqueID;
+            updateButtonId = uniqueSource.UniqueID;
+            updateLabelId = uniqueSource.UniqueID;
+            var updateHandler = new UpdateHandler(manager, new UpdateEventHandler(builder, updateLabelId));
+            update = new WrappedProperty<bool>(new EventValue(false), "system.SwUpdate");
+            update.UpdateAction = _ => updateHandler.CheckForUpdate();
         }
 
         /// <summary>
@@ -49,10 +59,14 @@ namespace DALVIRA.SoftwareManager.PhaseManager.SystemMenu
             WidgetWrapper.AddLabel(window, root, titleId, Tr.labelSystemMenu);
             var soundBox = WidgetWrapper.AddGroupBox(window, root, soundBoxId, Tr.boxSound, true);
             var soundSwitch = WidgetWrapper.AddContentSwitch(window, soundBox, soundSwitchId, Tr.controlSound, sound.Value.Value == OnOff.On, new[] { "Off", "On" });
+            var updateBox = WidgetWrapper.AddGroupBox(window, root, updateBoxId, Tr.boxSwUpdate, true);
+            var updateButton = WidgetWrapper.AddButton(window, updateBox, updateButtonId, Tr.controlSwUpdate, true);
+            WidgetWrapper.AddLabel(window, updateBox, updateLabelId, "");
             window.Elements.Add(root);
 
             Widgets.Clear();
             Widgets.Add(new WrappedUiElement(soundSwitch, sound));
+            Widgets.Add(new WrappedUiElement(updateButton, update));
             Json = JsonConvert.SerializeObject(windows, Formatting.Indented);
         }
 
