@@ -1,6 +1,6 @@
 namespace VelleVo.AbstractionLayerRealisation
 {
-    using DALVIRA.HWManagers.APCUManager.APCUsCommonRoutines;
+    using static DALVIRA.HWManagers.APCUManager.APCUsCommonRoutines;
 
     /// <summary>
     /// Ядро уровня абстракций

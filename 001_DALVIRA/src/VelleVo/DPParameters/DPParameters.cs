@@ -1,5 +1,5 @@
 using System;
-using VelleVo.AbstractionLayer;
+using DALVIRA.SoftwareManager.Abstractions;
 
 namespace VelleVo.DPParameters
 {

@@ -51,8 +51,8 @@ namespace DALVIRA.HWManagers.APCUManager
             // Sized 9 though only seven commands are filled, so the two unfilled slots stay null.
             mHetCommandString = new string[9];
 
-            mHetCommandString[(int)eHetCommand.hetCmdSetReaRio] = "setreario";
-            mHetCommandString[(int)eHetCommand.hetCmdGetReaRio] = "getreario";
+            mHetCommandString[(int)eHetCommand.hetCmdSetRearIO] = "setreario";
+            mHetCommandString[(int)eHetCommand.hetCmdGetRearIO] = "getreario";
             mHetCommandString[(int)eHetCommand.hetCmdGetHet] = "gethet";
             mHetCommandString[(int)eHetCommand.hetCmdSetHetOut] = "sethet";
             mHetCommandString[(int)eHetCommand.hetCmdSetOscDP] = "setoscdp";
@@ -76,8 +76,8 @@ namespace DALVIRA.HWManagers.APCUManager
             mHetRefOutFreq100String[(int)eHetRefOutFreq100.refoutfreq100] = "100mhz";
 
             mHetRefOut1String = new string[2];
-            mHetRefOut1String[(int)eHetRefOut1.refout1off] = "refout1off";
-            mHetRefOut1String[(int)eHetRefOut1.refout1on] = "refout1on";
+            mHetRefOut1String[(int)eHetRefOut1.refOut1Off] = "refout1off";
+            mHetRefOut1String[(int)eHetRefOut1.refOut1On] = "refout1on";
 
             mHetEXTRefInString = new string[3];
             mHetEXTRefInString[(int)eHetEXTRefIn.extrefinoff] = "extrefinoff";
@@ -85,26 +85,26 @@ namespace DALVIRA.HWManagers.APCUManager
             mHetEXTRefInString[(int)eHetEXTRefIn.extrefinauto] = "extrefinauto";
 
             mHetRefIn2String = new string[2];
-            mHetRefIn2String[(int)eHetRefIn2.refin2off] = "refin2off";
-            mHetRefIn2String[(int)eHetRefIn2.refin2on] = "refin2on";
+            mHetRefIn2String[(int)eHetRefIn2.refIn2Off] = "refin2off";
+            mHetRefIn2String[(int)eHetRefIn2.refIn2On] = "refin2on";
 
             mHetLocker1String = new string[2];
-            mHetLocker1String[(int)eHetLocker1.lock1off] = "notlock1";
-            mHetLocker1String[(int)eHetLocker1.lock1on] = "locked1";
+            mHetLocker1String[(int)eHetLocker1.lockerNotLock1] = "notlock1";
+            mHetLocker1String[(int)eHetLocker1.lockerLocked1] = "locked1";
 
             mHetLocker2String = new string[2];
-            mHetLocker2String[(int)eHetLocker2.lock2off] = "notlock2";
-            mHetLocker2String[(int)eHetLocker2.lock2on] = "locked2";
+            mHetLocker2String[(int)eHetLocker2.lockerNotLock2] = "notlock2";
+            mHetLocker2String[(int)eHetLocker2.lockerLocked2] = "locked2";
 
             // Only two of the three slots get a word, so the third stays null; String.Compare
             // against null never gives 0, so a reply can never select that index.
             mHetStatExtRefInString = new string[3];
-            mHetStatExtRefInString[(int)eHetStatExtRefIn.stat_extrefinoff] = "stat_extrefinoff";
-            mHetStatExtRefInString[(int)eHetStatExtRefIn.stat_extrefinon] = "stat_extrefinon";
+            mHetStatExtRefInString[(int)eHetStatExtRefIn.statExtRefInOff] = "stat_extrefinoff";
+            mHetStatExtRefInString[(int)eHetStatExtRefIn.statExtRefInOn] = "stat_extrefinon";
 
             mHetOscDPTargetString = new string[2];
-            mHetOscDPTargetString[(int)eHetOSCDPTarget.eeMem] = "eemem";
-            mHetOscDPTargetString[(int)eHetOSCDPTarget.rDAC] = "rdac";
+            mHetOscDPTargetString[(int)eHetOscDPTarget.oscDPTargetEEMEM] = "eemem";
+            mHetOscDPTargetString[(int)eHetOscDPTarget.oscDPTargetRDAC] = "rdac";
         }
 
 
@@ -275,7 +275,7 @@ namespace DALVIRA.HWManagers.APCUManager
             case eHetCommand.hetCmdSetOscDP:
                 vCmd = mHetCommandString[(int)pHetCommand];
                 vCmd = vCmd + " " + Convert.ToString(1);
-                vCmd = vCmd + " " + Convert.ToString(mHetOscDPTargetString[(int)eHetOSCDPTarget.rDAC]);
+                vCmd = vCmd + " " + Convert.ToString(mHetOscDPTargetString[(int)eHetOscDPTarget.oscDPTargetRDAC]);
                 vCmd = vCmd + " " + Convert.ToString(0);
                 vCmd = vCmd + " " + pHetParameters.mHetOscDP1.ToString("X");
                 vCmd = vCmd + "\r";
@@ -286,7 +286,7 @@ namespace DALVIRA.HWManagers.APCUManager
 
                 vCmd = mHetCommandString[(int)pHetCommand];
                 vCmd = vCmd + " " + Convert.ToString(2);
-                vCmd = vCmd + " " + Convert.ToString(mHetOscDPTargetString[(int)eHetOSCDPTarget.rDAC]);
+                vCmd = vCmd + " " + Convert.ToString(mHetOscDPTargetString[(int)eHetOscDPTarget.oscDPTargetRDAC]);
                 vCmd = vCmd + " " + Convert.ToString(0);
                 vCmd = vCmd + " " + pHetParameters.mHetOscDP2.ToString("X");
                 vCmd = vCmd + "\r";
@@ -300,7 +300,7 @@ namespace DALVIRA.HWManagers.APCUManager
             case eHetCommand.hetCmdGetOscDP:
                 vCmd = mHetCommandString[(int)pHetCommand];
                 vCmd = vCmd + " " + Convert.ToString(1);
-                vCmd = vCmd + " " + Convert.ToString(mHetOscDPTargetString[(int)eHetOSCDPTarget.eeMem]);
+                vCmd = vCmd + " " + Convert.ToString(mHetOscDPTargetString[(int)eHetOscDPTarget.oscDPTargetEEMEM]);
                 vCmd = vCmd + " " + Convert.ToString(0);
                 vCmd = vCmd + "\r";
                 vCmd = vCmd.ToLower();
@@ -317,7 +317,7 @@ namespace DALVIRA.HWManagers.APCUManager
 
                 vCmd = mHetCommandString[(int)pHetCommand];
                 vCmd = vCmd + " " + Convert.ToString(2);
-                vCmd = vCmd + " " + Convert.ToString(mHetOscDPTargetString[(int)eHetOSCDPTarget.eeMem]);
+                vCmd = vCmd + " " + Convert.ToString(mHetOscDPTargetString[(int)eHetOscDPTarget.oscDPTargetEEMEM]);
                 vCmd = vCmd + " " + Convert.ToString(0);
                 vCmd = vCmd + "\r";
                 vCmd = vCmd.ToLower();

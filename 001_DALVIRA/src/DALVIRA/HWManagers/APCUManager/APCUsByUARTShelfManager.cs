@@ -52,12 +52,12 @@ namespace DALVIRA.HWManagers.APCUManager
             mSMCommandString = new string[3];
 
             mSMCommandString[(int)eSMCommand.cmdSMCalSetStateOut] = "calsetstate";
-            mSMCommandString[(int)eSMCommand.cmdSMCalGetStateOut] = "calgetstate";
+            mSMCommandString[(int)eSMCommand.cmdSMCalGetState] = "calgetstate";
 
             mCalPwrSwString = new string[3];
             mCalPwrSwString[(int)eCalPwrSw.PwrSwOff] = "pwrswoff";
-            mCalPwrSwString[(int)eCalPwrSw.PwrSwIntPwrMeter] = "pwrswint";
-            mCalPwrSwString[(int)eCalPwrSw.PwrSwExtPwrMeter] = "pwrswext";
+            mCalPwrSwString[(int)eCalPwrSw.PwrSwInt] = "pwrswint";
+            mCalPwrSwString[(int)eCalPwrSw.PwrSwExt] = "pwrswext";
 
             mCalSpdt1String = new string[2];
             mCalSpdt1String[(int)eCalSpdt1.Spdt1Off] = "spdt1off";

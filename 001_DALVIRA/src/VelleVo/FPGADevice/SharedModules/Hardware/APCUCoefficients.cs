@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using DALVIRA.HWManagers.APCUManager;
 using static DALVIRA.HWManagers.APCUManager.APCUsCommonRoutines;
-using VelleVo.AbstractionLayer;
 using NLog;
 
 namespace VelleVo.FPGADevice.SharedModules.Hardware
@@ -42,10 +41,9 @@ namespace VelleVo.FPGADevice.SharedModules.Hardware
             var m_IF2WP1Loader = new CoefReader<sIFItemDataWP1>();
             var m_PresLoader =  new CoefReader<sPresItemData>();
             string sPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            // This keeps the assembly folder with its trailing backslash, e.g. "C:\app\x.dll"
-            // becomes "C:\app\". It splits only on '\\'. With no backslash, LastIndexOf gives -1
-            // and the result is an empty string.
-            sPath = sPath.Remove(sPath.LastIndexOf('\\') + 1);
+            // This keeps the assembly folder with its trailing separator, e.g. "/app/x.dll"
+            // becomes "/app/".
+            sPath = sPath.Remove(sPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
 
             // An unset variable counts as "0". Only the exact value "1" in either variable selects
             // the bundled files.

@@ -1,5 +1,4 @@
 using VelleVo.DPParameters;
-using VelleVo.AbstractionLayer;
 using System;
 
 
