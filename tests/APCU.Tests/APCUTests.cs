@@ -3,10 +3,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using DALVIRA.Abstraction;
 using DALVIRA.HWManagers.APCUManager;
+using DALVIRA.HWManagers.XDMAManager.DriverUtils;
+using DALVIRA.HWManagers.XDMAManager.Factory;
+using DALVIRA.HWManagers.XDMAManager.Wrapper;
 using Gamma.KernelHelpers;
 using Xunit;
 using static DALVIRA.HWManagers.APCUManager.APCUsCommonRoutines;
@@ -16,15 +20,17 @@ using static DALVIRA.HWManagers.APCUManager.APCUsCommonRoutines;
 namespace APCU.Tests
 {
     /// <summary>
-    /// Ark built in-process with XDMAmock=1, its APCUManager's serial units pointed at the units'
-    /// stand-in behind a socat pseudo-terminal.
+    /// Ark built in-process with XDMAmock=1 beside APCUManager and XDMAManager (the XDMA device
+    /// stand-in), its serial units pointed at the units' stand-in behind a socat pseudo-terminal.
     /// </summary>
     public sealed class ArkWithUnits : IDisposable
     {
         static readonly string Folder = AppContext.BaseDirectory;
         public readonly string Port = Path.Combine(Directory.CreateTempSubdirectory().FullName, "apcu");
         readonly Process socat;
+        readonly Ark.Ark ark = new Ark.Ark();
         public readonly APCUManager Manager;
+        public readonly XdmaDeviceStandIn Device;
 
         public ArkWithUnits()
         {
@@ -35,10 +41,10 @@ namespace APCU.Tests
             string parameters = Path.Combine(Folder, "DPParameters.json");
             File.WriteAllText(parameters, Regex.Replace(File.ReadAllText(parameters), "\"connectionPort\": \"[^\"]*\"", $"\"connectionPort\": \"{Port}\""));
             Environment.SetEnvironmentVariable("XDMAmock", "1");
-            var ark = new Ark.Ark();
             ark.Build(true).GetAwaiter().GetResult();
             Assert.True(ark.ArkSailed().GetAwaiter().GetResult());
             Manager = ark.Managers.OfType<APCUManager>().Single();
+            Device = (XdmaDeviceStandIn)DriverWrapperFactory.GetFactory().GetWrapperInstance();
         }
 
         /// <summary>Calls a marked method of an apcu artifact as another manager would, through Ark.</summary>
@@ -51,6 +57,8 @@ namespace APCU.Tests
 
         public void Dispose()
         {
+            // The exit token closes the XDMA driver, which ends its threads.
+            ark.ExitToken.GetTokenSource().Cancel();
             socat.Kill(true);
         }
     }
@@ -62,6 +70,37 @@ namespace APCU.Tests
         public APCUTests(ArkWithUnits ark)
         {
             this.ark = ark;
+        }
+
+        [Fact]
+        public void SubspanCommandsReachTheUnitsOverTheAtConfChannel()
+        {
+            Assert.True((bool)ark.Call("device_representer", "SetupATTables"));
+            double[] stops = { 320e6, 4.8e9, 6.4e9, 8e9, 12e9, 18e9, 24e9 };
+            ark.Call("device_representer", "SetSweepParametersIDPTable", new object[] { stops.Select((f, i) => new sSweepIDPBand { FreqStop = f, IDPIndex = (uint)i + 2 }).ToArray() });
+
+            // What the units hold: the response page (stepCount 1, sweep group, sweep mode, the
+            // subspan point command, status OK) and CUATSR with two units.
+            ulong unit = NodeList.CurrentReader.GetNode("m_axi", "*io_bram_dma")[0]._offset;
+            ark.Device.Load(false, unit + 0x1000, new byte[] { 1, 0, (byte)eCUATType.modSweep, 1, (byte)eCUATCmdCode.CMDCODE_SUBSPAN_POINT, 0, 0 });
+            var units = new[] { new cuInfoSPI { group = 1, type = (byte)cuInfoTypeEnum.cuInfoTypePres }, new cuInfoSPI { group = 1, type = (byte)cuInfoTypeEnum.cuInfoTypeIF, state = (byte)cuInfoStateSPIEnum.cuInfoState_SWEEP_NOINIT } };
+            ark.Device.Load(false, unit + 0x2000, new byte[] { 2 }.Concat(MemoryMarshal.AsBytes(units.AsSpan()).ToArray()).ToArray());
+
+            Assert.True((bool)ark.Call("analog_path", "APSubspanSet", new UFP64(24) { doubleValue = 100e6 }, new UFP64(24) { doubleValue = 10e6 }, 5u, true));
+            Assert.True((bool)ark.Call("analog_path", "APSubspanNextFreq"));
+
+            // The last page: sweep group, subspan point, status and data, 1000 ms; step 1 at 110 MHz
+            // (index 11) through the LPF320 filter (IDP 6145).
+            Assert.Equal(new byte[] { 5, 131, 3, 0xE8, 3, 0, 0, 12, 1, 0, 0, 0, 11, 0, 0, 0, 0x01, 0x18, 0, 0 }, ark.Device.Memory(false, unit + 8, 20));
+            Assert.Equal(1u, ((sSweepParameters)ark.Call("device_representer", "get_SweepParameters")).NGSubspanStepReturnedCounter);
+            Assert.Equal(2, (int)ark.Call("apcus_by_spi_common", "get_CuCount"));
+            var infos = (cuInfoSPI[])ark.Call("apcus_by_spi_common", "get_CuInfos");
+            Assert.Equal(new[] { ((byte)1, (byte)0), ((byte)4, (byte)7) }, infos.Select(i => (i.type, i.state)));
+
+            // A unit that fails the command: the channel's error code makes the call fail.
+            ark.Device.CommandErrorCode = 0x2A;
+            try { Assert.False((bool)ark.Call("analog_path", "APSubspanNextFreq")); }
+            finally { ark.Device.CommandErrorCode = 0; }
         }
 
         [Fact]
