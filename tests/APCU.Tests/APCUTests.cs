@@ -42,8 +42,10 @@ namespace APCU.Tests
             File.WriteAllText(parameters, Regex.Replace(File.ReadAllText(parameters), "\"connectionPort\": \"[^\"]*\"", $"\"connectionPort\": \"{Port}\""));
             Environment.SetEnvironmentVariable("XDMAmock", "1");
             ark.Build(true).GetAwaiter().GetResult();
-            Assert.True(ark.ArkSailed().GetAwaiter().GetResult());
+            // Whether xdma sails too is XDMAManager.Tests' concern; the units need its AtConf channel only.
+            ark.ArkSailed().GetAwaiter().GetResult();
             Manager = ark.Managers.OfType<APCUManager>().Single();
+            Assert.Equal(ManagerState.Ready, Manager.State);
             Device = (XdmaDeviceStandIn)DriverWrapperFactory.GetFactory().GetWrapperInstance();
         }
 
