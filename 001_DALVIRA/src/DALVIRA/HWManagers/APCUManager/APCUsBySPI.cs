@@ -43,7 +43,7 @@ namespace DALVIRA.HWManagers.APCUManager
             get
             {
                 int size = Marshal.SizeOf<cuInfoSPI>();
-                cuInfoSPI[] infos = new cuInfoSPI[Math.Min(CuCount, (CUATSRSize - (int)eCUATSROffset.cuInfo) / size)];
+                cuInfoSPI[] infos = new cuInfoSPI[CuCount];
                 for (int i = 0; i < infos.Length; i++)
                     infos[i] = MemoryMarshal.Read<cuInfoSPI>(m_CUATSR.AsSpan((int)eCUATSROffset.cuInfo + i * size));
                 return infos;
