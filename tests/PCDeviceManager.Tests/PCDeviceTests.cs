@@ -90,6 +90,8 @@ namespace PCDeviceManager.Tests
                 while (!output.Contains("sailed"))
                     output += (ark.StandardOutput.ReadLine() ?? throw new EndOfStreamException(output)) + "\n";
                 Assert.Contains("INFO Common.NativeLoggerWrapper StreamAudioPlayer: log callback set", output);
+                // The whole program sails: every manager, xdma's DSP blocks included, reaches Ready.
+                Assert.Contains("sailed: True", output);
             }
             finally
             {

@@ -121,6 +121,33 @@ namespace XDMAManager.Tests
             Assert.Equal((0x5001u, 0u, 0x1000u, 0x1FC0u), (Word(true, dma), Word(true, dma + 4), Word(true, dma + 8), Word(true, dma + 16)));
         }
 
+        /// <summary>
+        /// A driver that turns ready only when its gate opens, so a core's init is still running.
+        /// </summary>
+        private class GatedDriver : IDriverWrapper
+        {
+            public readonly ManualResetEventSlim Gate = new ManualResetEventSlim();
+            public bool IsInitialized() => Gate.Wait(5000);
+            public unsafe int Read(NodeParam n, ulong buffOffset, void* buffer, ulong offset, int size) => 0;
+            public unsafe int Write(NodeParam n, ulong buffOffset, void* buffer, ulong offset, int size) => 0;
+            public void CloseDriver() { }
+            public void WatchIrqEvent(byte irq, IrqSignal signal) { }
+            public void UnwatchIrqEvent(byte irq, IrqSignal signal) { }
+        }
+
+        [Fact]
+        public void IsInitedWaitsForAnInitThatIsStillRunning()
+        {
+            // A DSP block's init reads its mux and interrupt cores' IsInited while their Init may run.
+            var driver = new GatedDriver();
+            var ftp = new FTPCore(driver);
+            ftp.SetNode(NodeList.CurrentReader.GetNode(ftp.Bus, ftp.CoreName)[0]);
+            var init = ftp.Init();
+            Task.Delay(300).ContinueWith(_ => driver.Gate.Set());
+            Assert.True(ftp.IsInited);
+            Assert.True(init.Result);
+        }
+
         [Fact]
         public void DspBlocksRunAStep()
         {

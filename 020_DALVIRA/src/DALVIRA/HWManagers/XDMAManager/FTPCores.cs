@@ -133,12 +133,12 @@ namespace DALVIRA.HWManagers.XDMAManager
             // privateInit.
             if (initTask == null)
             {
-                // StartNew with an async lambda returns a nested task; the await unwraps it once,
-                // leaving the inner Task<bool>.
-                initTask = await Task<Task<bool>>.Factory.StartNew(async () =>
+                // StartNew with an async lambda returns a nested task; Unwrap stores the inner
+                // Task<bool> at once, so a DSP block's IsInited check waits for it, not false.
+                initTask = Task<Task<bool>>.Factory.StartNew(async () =>
                 {
                     return await privateInit();
-                });
+                }).Unwrap();
             }
             return await initTask;
         }
@@ -205,10 +205,10 @@ namespace DALVIRA.HWManagers.XDMAManager
             if (initTask == null)
             {
                 // Same lazy init as FTPCore; the null check is not guarded.
-                initTask = await Task<Task<bool>>.Factory.StartNew(async () =>
+                initTask = Task<Task<bool>>.Factory.StartNew(async () =>
                 {
                     return await privateInit();
-                });
+                }).Unwrap();
             }
             return await initTask;
         }
@@ -273,10 +273,10 @@ namespace DALVIRA.HWManagers.XDMAManager
             if (initTask == null)
             {
                 // Same lazy init as FTPCore; the null check is not guarded.
-                initTask = await Task<Task<bool>>.Factory.StartNew(async () =>
+                initTask = Task<Task<bool>>.Factory.StartNew(async () =>
                 {
                     return await privateInit();
-                });
+                }).Unwrap();
             }
             return await initTask;
         }

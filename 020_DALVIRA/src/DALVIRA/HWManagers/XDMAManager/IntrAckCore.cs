@@ -52,9 +52,9 @@ namespace DALVIRA.HWManagers.XDMAManager
             if (initTask == null)
             {
                 // Only the first caller starts the init; later calls reuse the stored inner task.
-                initTask = await Task<Task<bool>>.Factory.StartNew(async () => {
+                initTask = Task<Task<bool>>.Factory.StartNew(async () => {
                     return await privateInit();
-                });
+                }).Unwrap();
             }
             return await initTask;
         }

@@ -53,11 +53,11 @@ namespace DALVIRA.HWManagers.XDMAManager
         {
             if (initTask == null)
             {
-                // The factory returns Task<Task<bool>>; awaiting it once leaves the inner task, so
-                // every later Init awaits the same result.
-                initTask = await Task<Task<bool>>.Factory.StartNew(async () => {
+                // The factory returns Task<Task<bool>>; Unwrap stores the inner task at once, so
+                // every later Init and IsInited awaits the same result.
+                initTask = Task<Task<bool>>.Factory.StartNew(async () => {
                     return await privateInit();
-                });
+                }).Unwrap();
             }
             return await initTask;
         }
