@@ -41,7 +41,8 @@ namespace ArkLauncher
             }
             catch (Exception)
             {
-
+                // A program that didn't start has no process for onExited to look at.
+                processes.Remove(process);
             }
         }
 

@@ -50,6 +50,10 @@ namespace GuiStandIn
                 {
                     Print(e.Message);
                 }
+                catch (EndOfStreamException)
+                {
+                    Print("could not read the reply");
+                }
             }
             pipe.Dispose();
             return 0;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -118,9 +119,36 @@ namespace APCU.Tests
             Assert.Equal((set.mHetThird, set.mHetMix, set.mHetRefOut, set.mHetRefOutFreq100, set.mHetEXTRefIn, set.mHetEXTRefInFreq, set.mHetLockTime, set.mHetPauseTime),
                 (got.mHetThird, got.mHetMix, got.mHetRefOut, got.mHetRefOutFreq100, got.mHetEXTRefIn, got.mHetEXTRefInFreq, got.mHetLockTime, got.mHetPauseTime));
             Assert.Equal(eHetLocker1.lockerLocked1, got.mHetLocker1);
+        }
 
-            // The unit doesn't know storevalueoscdp: its reply carries no OK.
-            Assert.False((bool)ark.Call("analog_path", "APSendHet", eHetCommand.hetCmdStoreValueOscDP, set));
+        [Fact]
+        public void OscillatorTrimsReadBackOnlyOnceStored()
+        {
+            object[] get = { eHetCommand.hetCmdGetOscDP, new sHetParameters() };
+            Assert.True((bool)ark.Call("analog_path", "APSendHet", get));
+            var stored = (sHetParameters)get[1];
+
+            var set = new sHetParameters { mHetOscDP1 = 0x3FF, mHetOscDP2 = 0x155 };
+            Assert.True((bool)ark.Call("analog_path", "APSendHet", eHetCommand.hetCmdSetOscDP, set));
+            Assert.True((bool)ark.Call("analog_path", "APSendHet", get));
+            Assert.Equal((stored.mHetOscDP1, stored.mHetOscDP2), (((sHetParameters)get[1]).mHetOscDP1, ((sHetParameters)get[1]).mHetOscDP2));
+
+            Assert.True((bool)ark.Call("analog_path", "APSendHet", eHetCommand.hetCmdStoreValueOscDP, set));
+            Assert.True((bool)ark.Call("analog_path", "APSendHet", get));
+            Assert.Equal((0x3FFu, 0x155u), (((sHetParameters)get[1]).mHetOscDP1, ((sHetParameters)get[1]).mHetOscDP2));
+        }
+
+        [Fact]
+        public void TemperaturesAndPowersAreReadFromTheHeterodyneUnit()
+        {
+            Assert.True((bool)ark.Call("analog_path", "APGETT"));
+            Assert.True((bool)ark.Call("analog_path", "APGETPMON"));
+
+            var data = (List<cCUATData>)ark.Call("analog_path", "APGetCUATData");
+            var het = data.Single(d => d == ark.Call("apcus_by_uart_het", "get_CUATData"));
+            Assert.Equal((25.5, 45.0), (het.CUATTemperatures.T1.Temperature, het.CUATTemperatures.TCPU.Temperature));
+            Assert.Equal(new[] { 5.02, 3.31, 12.05, -5.01 }, het.CUATPowers.PowersArray.Select(p => p.Voltage));
+            Assert.All(het.CUATPowers.PowersArray, p => Assert.True(p.Valid));
         }
 
         [Fact]

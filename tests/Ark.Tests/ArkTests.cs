@@ -46,6 +46,20 @@ namespace Ark.Tests
         }
 
         [Fact]
+        public void LauncherSkipsAProgramThatDoesNotStart()
+        {
+            string script = Path.Combine(Directory.CreateTempSubdirectory().FullName, "quick.sh");
+            File.WriteAllText(script, "#!/bin/sh\nsleep 1\n");
+            File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+
+            var info = new ProcessStartInfo("dotnet", $"{Path.Combine(Folder, "ArkLauncher.dll")} /no/such/program {script}") { RedirectStandardError = true };
+            using var launcher = Process.Start(info);
+            Assert.True(launcher.WaitForExit(15000));
+            Assert.Equal(0, launcher.ExitCode);
+            Assert.DoesNotContain("Exception", launcher.StandardError.ReadToEnd());
+        }
+
+        [Fact]
         public void StartLogsIdentificationLoadsManagersAndSails()
         {
             var info = new ProcessStartInfo("dotnet", $"{Path.Combine(Folder, "Ark.dll")} --skip-integrity-check") { RedirectStandardOutput = true };

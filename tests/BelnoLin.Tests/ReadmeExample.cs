@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Xml;
 using BelnoLin.BlocksConfigurator;
 using BelnoLin.SchedulerAbstract;
@@ -30,7 +31,7 @@ public static class ReadmeExample
         sweepConfigurator.Init();
         CommonMethods.HostRepresentative_Get_HW_Mapping(null, File.ReadAllText("BuildResources/block_mapping.json"));
 
-        double[] gains = { 1, 1, 1, 1, 1, 1, 1, 1 }; // one per analog point
+        double[] gains = Enumerable.Repeat(1.0, sweep.GetFullSweeplist().Max(span => span.analogPoints.Count)).ToArray(); // one per analog point of a span
         byte[] image = CommonMethods.GetHWConfig(1, gains, gains, new BelnoLin.HostRepresentative.HostRepresentative(),
             state, sweep, SignalSourceEnum.ADC, blocks, sweepConfigurator, NLog.LogManager.GetLogger("example"), false);
         File.WriteAllBytes(imagePath, image);

@@ -122,6 +122,14 @@ namespace RemoteControl.Tests
         }
 
         [Fact]
+        public void WaitQueryAnswersEmptyAndTheServerGoesOn()
+        {
+            using var link = new Link();
+            Assert.Equal("", link.Query("*WAI?"));
+            Assert.StartsWith("DALVIRA", link.Query("*IDN?"));
+        }
+
+        [Fact]
         public void UnknownCommandSetsTheCommandErrorAndTheServerGoesOn()
         {
             using var link = new Link();

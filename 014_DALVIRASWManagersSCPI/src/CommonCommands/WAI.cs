@@ -29,7 +29,7 @@ namespace DALVIRA.SWManagers.SCPI.CommonCommands
 
         public Task<string> GetValue()
         {
-            return null;
+            return Task.FromResult("");
         }
         public async Task<bool> SetValue(String strValue, CancellationToken token)
         {
