@@ -307,8 +307,10 @@ namespace DALVIRA.HWManagers.APCUManager
                 
                 vSWOp &= mUARTsCommonRoutines.CUAT_queryData(vCmd, out vStr);
 
-                // The first reply line is read even when the query failed, so a failed query can
-                // throw here instead of returning false.
+                // A failed query or an empty reply returns false before the first reply line is read.
+                if (!vSWOp || vStr == null || vStr.Length == 0)
+                    return false;
+
                 var vIndexes = vStr[0].ToLower().Split(' ');
 
                 // The first token is parsed as hex without a prefix, e.g. "3ff" gives 1023; a
@@ -323,6 +325,9 @@ namespace DALVIRA.HWManagers.APCUManager
                 vCmd = vCmd.ToLower();
 
                 vSWOp &= mUARTsCommonRoutines.CUAT_queryData(vCmd, out vStr);
+
+                if (!vSWOp || vStr == null || vStr.Length == 0)
+                    return false;
 
                 vIndexes = vStr[0].ToLower().Split(' ');
 
