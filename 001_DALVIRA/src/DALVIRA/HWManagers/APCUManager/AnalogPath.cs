@@ -446,7 +446,7 @@ namespace DALVIRA.HWManagers.APCUManager
             }
             catch (Exception)
             {
-                Log.Error( GetType().Name + ": " + AP_UartShelfManager_NGCalibrationSourceSetMethInfo.Name + " execution error");
+                Log.Error( GetType().Name + ": " + AP_UartShelfManager_NGCalibrationSourceSetMethInfo?.Name + " execution error");
 
             }
 
@@ -513,7 +513,7 @@ namespace DALVIRA.HWManagers.APCUManager
             }
             catch (Exception)
             {
-                Log.Error( GetType().Name + ": " + AP_SpiCommon_ModeMethInfo.Name + " execution error");
+                Log.Error( GetType().Name + ": " + AP_SpiCommon_ModeMethInfo?.Name + " execution error");
 
             }
 
@@ -828,7 +828,7 @@ namespace DALVIRA.HWManagers.APCUManager
                 {
                     try
                     {
-                        lRetVal = (bool)AP_UartPres_NGGETTMethInfo.Invoke(m_AP_UartPresArtifact, AP_UartPres_NGGETTArgs);
+                        lRetVal &= (bool)AP_UartPres_NGGETTMethInfo.Invoke(m_AP_UartPresArtifact, AP_UartPres_NGGETTArgs);
                     }
                     catch (Exception)
                     {
@@ -841,7 +841,7 @@ namespace DALVIRA.HWManagers.APCUManager
                 {
                     try
                     {
-                        lRetVal = (bool)AP_UartIF_NGGETTMethInfo.Invoke(m_AP_UartIFArtifact, AP_UartIF_NGGETTArgs);
+                        lRetVal &= (bool)AP_UartIF_NGGETTMethInfo.Invoke(m_AP_UartIFArtifact, AP_UartIF_NGGETTArgs);
                     }
                     catch (Exception)
                     {
@@ -853,7 +853,7 @@ namespace DALVIRA.HWManagers.APCUManager
                 {
                     try
                     {
-                        lRetVal = (bool)AP_UartHet_NGGETTMethInfo.Invoke(m_AP_UartHetArtifact, AP_UartHet_NGGETTArgs);
+                        lRetVal &= (bool)AP_UartHet_NGGETTMethInfo.Invoke(m_AP_UartHetArtifact, AP_UartHet_NGGETTArgs);
                     }
                     catch (Exception)
                     {
@@ -876,7 +876,7 @@ namespace DALVIRA.HWManagers.APCUManager
                 {
                     try
                     {
-                        lRetVal = (bool)AP_UartPres_NGGETPMONMethInfo.Invoke(m_AP_UartPresArtifact, AP_UartPres_NGGETPMONArgs);
+                        lRetVal &= (bool)AP_UartPres_NGGETPMONMethInfo.Invoke(m_AP_UartPresArtifact, AP_UartPres_NGGETPMONArgs);
                     }
                     catch (Exception)
                     {
@@ -889,7 +889,7 @@ namespace DALVIRA.HWManagers.APCUManager
                 {
                     try
                     {
-                        lRetVal = (bool)AP_UartIF_NGGETPMONMethInfo.Invoke(m_AP_UartIFArtifact, AP_UartIF_NGGETPMONArgs);
+                        lRetVal &= (bool)AP_UartIF_NGGETPMONMethInfo.Invoke(m_AP_UartIFArtifact, AP_UartIF_NGGETPMONArgs);
                     }
                     catch (Exception)
                     {
@@ -901,7 +901,7 @@ namespace DALVIRA.HWManagers.APCUManager
                 {
                     try
                     {
-                        lRetVal = (bool)AP_UartHet_NGGETPMONMethInfo.Invoke(m_AP_UartHetArtifact, AP_UartHet_NGGETPMONArgs);
+                        lRetVal &= (bool)AP_UartHet_NGGETPMONMethInfo.Invoke(m_AP_UartHetArtifact, AP_UartHet_NGGETPMONArgs);
                     }
                     catch (Exception)
                     {
