@@ -99,7 +99,14 @@ namespace DALVIRA.HWManagers.APCUManager
                 int portOpenRetryCnt = 3;//обязательно повтор!
                 while ((portOpenRetryCnt > 0) && (CUATSerialPort.IsOpen == false))
                 {
-                    CUATSerialPort.Open();
+                    try
+                    {
+                        CUATSerialPort.Open();
+                    }
+                    catch (Exception)
+                    {
+                        Log.Error("CUAT_queryData: COM-порт не открыт (COM: " + CUATSerialPort.PortName + ")");
+                    }
                     portOpenRetryCnt--;
                 }
             }
