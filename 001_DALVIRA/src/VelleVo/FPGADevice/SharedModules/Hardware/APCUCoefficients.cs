@@ -105,6 +105,8 @@ namespace VelleVo.FPGADevice.SharedModules.Hardware
             // Both tables are passed on after both loads, including any fallback tables.
             setPresTable(m_PresFilters);
             setIFTable(m_IF2TableWP1);
+            this.m_PresFilters = m_PresFilters;
+            this.m_IF2TableWP1 = m_IF2TableWP1;
         }
 
         /// <summary>
