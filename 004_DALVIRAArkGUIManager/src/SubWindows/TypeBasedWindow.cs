@@ -150,8 +150,8 @@ namespace DALVIRA.ArkGUIManager.SubWindows
             {
                 return filePath;
             }
-            // Reached only if the token was cancelled between the check and the loop test.
-            return "";
+            // Reached if the token was cancelled outside a delay; the chosen path is still returned.
+            return filePath;
         }
     }
 }
