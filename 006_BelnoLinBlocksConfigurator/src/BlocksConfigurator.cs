@@ -202,7 +202,7 @@ namespace BelnoLin.BlocksConfigurator
                 double dc_corr_db = RefIn - ref_in;
                 // The normalisation factor comes from the gap between the reference input level
                 // and the largest correction point. When both are equal it is exactly 1.
-                _GH_Configurator.dc_corr = Math.Exp(dc_corr_db / 10);
+                _GH_Configurator.dc_corr = Math.Pow(10, dc_corr_db / 10);
 
                 StringBuilder s = new StringBuilder();
                 List<byte> o = new List<byte>();
@@ -750,8 +750,8 @@ namespace BelnoLin.BlocksConfigurator
             abstract internal void privateCalculate();
 
             /// <summary>
-            /// A failing block only logs its error. configReady is then never set, so blocks
-            /// waiting on it keep waiting.
+            /// A failing block only logs its error. configReady is still set, so blocks
+            /// waiting on it do not wait forever.
             /// </summary>
             public void Calculate()
             {
@@ -762,6 +762,7 @@ namespace BelnoLin.BlocksConfigurator
                 catch (Exception e)
                 {
                     configurator.Log.Fatal($"Ошибка в процессе расчета ЦОС! {e.Message}");
+                    configReady.Set();
                 }                
             }
         }
@@ -1728,8 +1729,8 @@ namespace BelnoLin.BlocksConfigurator
                 {
                     var resultofcalcs = VBW_VelnorexCalc(mode, QPD_mode, NFFT, FSout, RBW, qval, Nsnap, vbwready_in);
 
-                    _qkd = resultofcalcs.qkc;
-                    _qkc = resultofcalcs.qkd;
+                    _qkd = resultofcalcs.qkd;
+                    _qkc = resultofcalcs.qkc;
                     _qhold = resultofcalcs.qhold;
                     _fa1 = resultofcalcs.fa1;
                     _fb0 = resultofcalcs.fb0;
@@ -2009,6 +2010,7 @@ namespace BelnoLin.BlocksConfigurator
                 byte[] fir_coeff;
                 if (!configurator.demod)
                 {
+                    _AnalogNCO_Configurator.configReady.WaitOne();
                     if (configurator.currentContainer.current_span.span_path == SpanPath.DC || configurator.currentContainer.current_span.span_path == SpanPath.ADC16)
                     {
                         fir_coeff = make_gauss_fxp2(systemState.ADC16_o.FS, (int)_AnalogNCO_Configurator.control, configurator.currentContainer.currentDTO.ADC16.timepath.SR_Setup, configurator.currentContainer.currentDTO.ADC16.timepath.SigmaF_Setup, fir_length);
@@ -2041,10 +2043,10 @@ namespace BelnoLin.BlocksConfigurator
                 int L = (int)(fir_length / 2);
                 double sigma_t = 1 / (2 * Math.PI * sigma_f);
                 // r_xcorr is the one-sided length of the matched filter in decimated samples,
-                // NSigma standard deviations long. It must not exceed half the FIR length, or the
+                // NSigma standard deviations long. It must stay below half the FIR length, or the
                 // taps would not fit and the method throws.
                 int r_xcorr = (int)(Math.Ceiling(sigma_t * systemState.NSigma * FS / nfilt)) - 1;
-                if (r_xcorr > L)
+                if (r_xcorr >= L)
                 {
                     configurator.Log.Fatal("Вера: если это случится, то проблема в сетап скрипте Игоря");
                     throw new Exception("Вера: если это случится, то проблема в сетап скрипте Игоря");
@@ -2289,7 +2291,7 @@ namespace BelnoLin.BlocksConfigurator
                     }
                     else if (configurator.currentContainer.currentDTO.current_path_sweep == SPAN_setup_enum.FFT_ADC12__no_mix_DC)
                     {
-                        P = (UInt64)configurator.currentContainer.currentDTO.ADC12.timepath.NPoints_Setup;
+                        P = (UInt64)configurator.currentContainer.currentDTO.ADC12.timepath.N_samp_noDC_SPAN_Sweep;
                     }
                     else if (configurator.currentContainer.currentDTO.current_path_sweep == SPAN_setup_enum.FFT_ADC16__with_mix_DC)
                     {
@@ -2383,7 +2385,7 @@ namespace BelnoLin.BlocksConfigurator
                     }
                     else
                     {
-                        if (configurator.currentContainer.currentDTO.current_path_fft == SPAN_setup_enum.FFT_DC) nbins = configurator.currentContainer.currentDTO.DC.NBins_One_Sweep;
+                        if (configurator.currentContainer.currentDTO.current_path_sweep == SPAN_setup_enum.FFT_DC) nbins = configurator.currentContainer.currentDTO.DC.NBins_One_Sweep;
                         else nbins = configurator.currentContainer.currentDTO.DC.NBins_Mix_Sweep;
                         fc = ((configurator.currentContainer.currentState.SpanLowerBound)) / 2.5e8;
                         delta_f = Math.Abs(configurator.currentContainer.currentDTO.DC.timepath.Sweep_step) / 2.5e8;
