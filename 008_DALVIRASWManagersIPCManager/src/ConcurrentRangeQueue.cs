@@ -71,6 +71,8 @@ namespace DALVIRA.SWManagers.IPCManager
         {
             lock (m_Lock)
             {
+                if (read_position == write_position)
+                    throw new InvalidOperationException("Queue is empty.");
                 byte result = m_Buffer[read_position];
                 read_position++;
                 if (read_position == write_position)
@@ -111,7 +113,10 @@ namespace DALVIRA.SWManagers.IPCManager
 
         public byte[] ToArray()
         {
-            return m_Buffer[new Range(read_position, write_position)];
+            lock (m_Lock)
+            {
+                return m_Buffer[new Range(read_position, write_position)];
+            }
         }
     }
 }
