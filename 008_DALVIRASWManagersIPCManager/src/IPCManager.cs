@@ -160,7 +160,15 @@ namespace DALVIRA.SWManagers.IPCManager
                     Task.Delay(1).GetAwaiter().GetResult();
                 }
                 pack.Item1 = _Sender;
-                ProcessKG(_Args.Pack, _Sender, pack.Item2);
+                try
+                {
+                    ProcessKG(_Args.Pack, _Sender, pack.Item2);
+                }
+                catch
+                {
+                    outgoingPacksPool.Enqueue(pack);
+                    throw;
+                }
                 pack.Item3 = 1;
                 outgoingPacksQueue.Enqueue(pack);
             }
@@ -203,6 +211,7 @@ namespace DALVIRA.SWManagers.IPCManager
 
                         if (needed == null)
                         {
+                            _Container.Clear();
                             return;
                         }
 
@@ -246,7 +255,19 @@ namespace DALVIRA.SWManagers.IPCManager
                     Log.Debug("KG_GetArtifactCommands command detected");
                     var l_ArtifactId = _Container.ReadUShort();
                     var artifact = localArtifactIDs.Where(x => x.Value == l_ArtifactId).FirstOrDefault().Key;
+                    if (artifact == null)
+                    {
+                        Log.Error("Attempt to find artefact with {0} id in pack number {1}", l_ArtifactId, _pack.PackNumber);
+                        _Container.Clear();
+                        return;
+                    }
                     var methodsInfo = OnRequestArtifactMethods?.Invoke(this, new ArtifactMethodsEventArgs() { Artifact = artifact });
+                    if (methodsInfo == null)
+                    {
+                        Log.Error("Attempt to find methods of artefact {0} in pack number {1}", l_ArtifactId, _pack.PackNumber);
+                        _Container.Clear();
+                        return;
+                    }
                     _Container.Clear();
                     _Container.WriteUInt(_pack.PackNumber);
                     _Container.WriteUShort((ushort)methodsInfo.Length);
@@ -283,6 +304,7 @@ namespace DALVIRA.SWManagers.IPCManager
                     if (artifactToCall == null)
                     {
                         Log.Error("Attempt to find artefact with {0} id in pack number {1}", l_ArtifactId, _pack.PackNumber);
+                        _Container.Clear();
                         return;
                     }
 
@@ -290,6 +312,7 @@ namespace DALVIRA.SWManagers.IPCManager
                     if (_methodsInfo == null || methodId >= _methodsInfo.Length)
                     {
                         Log.Error("Attempt to find method with {0} id of artefact {1} in pack number {2}", methodId, l_ArtifactId, _pack.PackNumber);
+                        _Container.Clear();
                         return;
                     }
                     var methodParams = _methodsInfo[methodId].GetParameters();
@@ -303,6 +326,7 @@ namespace DALVIRA.SWManagers.IPCManager
                         if (argumentId >= _args.Length || argumentId >= methodParams.Length)
                         {
                             Log.Error("Attempt to find argument with {0} id of method {1} in pack number {2}", argumentId, methodId, _pack.PackNumber);
+                            _Container.Clear();
                             return;
                         }
                         try
@@ -312,6 +336,7 @@ namespace DALVIRA.SWManagers.IPCManager
                         catch (InvalidDataException e)
                         {
                             Log.Error("{0} in pack number {1}", e.Message, _pack.PackNumber);
+                            _Container.Clear();
                             return;
                         }
                     }
@@ -723,7 +748,9 @@ namespace DALVIRA.SWManagers.IPCManager
                     _container.WriteByte(prefix);
                     break;
                 case "int[]":
+                case "int32[]":
                 case "bool[]":
+                case "boolean[]":
                 case "double[]":
                 case "string[]":
                 case "physicalvalue[]":
@@ -828,10 +855,10 @@ namespace DALVIRA.SWManagers.IPCManager
                             break;
                         case 240:
                             Log.Debug("Parameter type is Array of Array");
-                            var array = new Array[length][];
+                            var array = new Array[length];
                             for (int i = 0; i < length; i++)
                             {
-                                array[i] = ReadParameter(_container, typeOfArray, 255, typeof(Array)) as Array[];
+                                array[i] = ReadParameter(_container, typeOfArray, 255, typeof(Array)) as Array;
                             }
                             return array;
                         default:
@@ -859,7 +886,14 @@ namespace DALVIRA.SWManagers.IPCManager
                         (IServerTransport, PackEventArgs) deq = deque;
                         Commands.TryGetValue((uint)deq.Item2.Pack.PackType, out string commandName);
                         Log.Debug("Transport id " + deq.Item1.ID.ToString() + " receieved pack " + deq.Item2.Pack.PackNumber.ToString() + " " + commandName);
-                        PackProcessor(deq.Item1, deq.Item2);
+                        try
+                        {
+                            PackProcessor(deq.Item1, deq.Item2);
+                        }
+                        catch (Exception e)
+                        {
+                            Log.Error(e, "Pack {0} processing failed", deq.Item2.Pack.PackNumber);
+                        }
                         if (commandName != null)
                         {
                             Log.Debug("Transport id " + deq.Item1.ID.ToString() + " processed pack " + deq.Item2.Pack.PackNumber.ToString() + " with result " + commandName);

@@ -76,6 +76,7 @@ namespace GuiLink.Tests
                 + " | 2 ShowDialog(save bool, filter int)", s.Send("methods 1"));
             Assert.Equal("reply empty", s.Send("call 1 createGuiControl 1 7"));
             Assert.Equal("reply empty", s.Send("get dialog nowindow"));
+            Assert.Equal("reply empty", s.Send("methods 99"));
             Assert.Equal("reply error 1", s.Send("frame 99 00"));
             Assert.Equal("reply artifact 2 ark/exit_token param=", s.Send("get ark exit_token"));
             Assert.Equal("reply methods 1 | 0 GetTokenSource()", s.Send("methods 2"));
