@@ -69,7 +69,7 @@ namespace DALVIRA.SWManagers.IPCManager {
                                 m_Pipe[_Number] = new NamedPipeServerStream("FormLauncher.Pipe", PipeDirection.InOut, cServerInstances,
                                     PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                             } else {
-                                m_Pipe[_Number] = new NamedPipeServerStream("Legenda20.Pipe", PipeDirection.InOut, cServerInstances,
+                                m_Pipe[_Number] = new NamedPipeServerStream("arkguisocket.Pipe", PipeDirection.InOut, cServerInstances,
                                     PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                             }
                             l_IsReady = false;
