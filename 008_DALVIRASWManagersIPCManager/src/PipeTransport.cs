@@ -80,8 +80,8 @@ namespace DALVIRA.SWManagers.IPCManager {
             while (!m_Token.IsCancellationRequested && !m_KillingSource.Token.IsCancellationRequested) {
                 m_AsyncResult = m_Stream.BeginRead(buffer, 0, 1024, null, null);
                 while (!m_AsyncResult.AsyncWaitHandle.WaitOne(10)) {
-                    if (m_Token.IsCancellationRequested) {
-                        break;
+                    if (m_Token.IsCancellationRequested || m_KillingSource.Token.IsCancellationRequested) {
+                        return;
                     }
                     Task.Delay(0).GetAwaiter().GetResult();
                 }
