@@ -90,7 +90,7 @@ namespace DALVIRA.SWManagers.IPCManager {
                     else if (l_node.Node.FullName.ToLower() + "?" == NodeName ||
                              l_node.Node.ShortName.ToLower() + "?" == NodeName)
                         return true;
-                    else if (l_node.HasOptionalChild(NodeName)) {
+                    else if (l_node.Node.IsOptionalKeyword && l_node.HasOptionalChild(NodeName)) {
                         return true;
                     }
                 }
@@ -178,6 +178,7 @@ namespace DALVIRA.SWManagers.IPCManager {
             string l_body = null;
             for (var i = 0; i < l_names.Length; i++) {
                 if (i == l_names.Length - 1) l_body = Name;
+                if (l_names[i].Trim() == "") continue;
                 l_node = l_node.AddChild(l_names[i].Trim(), l_body);
             }
         }
