@@ -120,6 +120,8 @@ namespace DALVIRA.SWManagers.IPCManager
                 this._current_block_data_offset = data_offset;
             }
 
+            if (this._current_block_num == short.MaxValue)
+                this._current_block_num = -1;
             ++this._current_block_num;
 
             setBytes(this._current_block_data_offset, pack.Length);
