@@ -49,10 +49,10 @@ namespace DALVIRA.SoftwareManager.PhaseManager
                 PrepareUIElements(manager, gUIBuilder, ref this.windowsList, ref buttonAcceptID, ref comboBoxConfigID);
             else
             {
-                // ElementAt throws if selectedConf is out of range, e.g. when no available
+                // ElementAtOrDefault yields null if selectedConf is out of range, e.g. when no available
                 // configuration matched the active one at build time (selectedConf stays 0 and the
                 // list is empty).
-                if (manager.ActiveConfiguration.ID != this.itemCaptions.ElementAt((int)this.selectedConf))
+                if (manager.ActiveConfiguration.ID != this.itemCaptions.ElementAtOrDefault((int)this.selectedConf))
                 {
                     // Elements[0] is the combo box and Properties[4] its BoxListSelectedIndex,
                     // given the order they are added in PrepareUIElements; reordering either
