@@ -253,7 +253,7 @@ namespace DALVIRA.SoftwareManager.PhaseManager
                 uiGrlayout.Properties.Add(up_sample);
                 List<byte> SizeHor = new List<byte>() { 0x07, 0x04 };
                 UIElementProperty<List<byte>> up_sizePolicy = new UIElementProperty<List<byte>>(0x81, "SizePolicy", SizeHor, 0xFF00);
-                uiElarea.Properties.Add(up_sizePolicy);
+                uiGrlayout.Properties.Add(up_sizePolicy);
 
                 // Iterates from the last index downward, so the newest string is listed first.
                 for (int i = ((IAdditionalCell)pad).StringsCount - 1; i >= 0; i--)
