@@ -28,11 +28,11 @@ namespace DALVIRA.SoftwareManager.PhaseManager.SystemMenu.Handlers.SwUpdate
             var methodInfo = System.Array.Find(_phaseManager.ArtifactMethodsRequest(this, new Abstraction.ArtifactMethodsEventArgs() { Artifact = artifact }),
                 method => method.Name == "SetupUpdateAsync");
 
-            // If no method matches, methodInfo is null, the ?. gives null and task.Result then
+            // If no method matches, methodInfo is null, the ?. gives null and awaiting task then
             // throws NullReferenceException.
             var task = (System.Threading.Tasks.Task<UpdateResult>)methodInfo?.Invoke(artifact,null);
-            // .Result blocks the calling thread until the update setup task finishes.
-            return task.Result;
+            // The update setup task is awaited without blocking the calling thread.
+            return await task;
         }
     }
 }
