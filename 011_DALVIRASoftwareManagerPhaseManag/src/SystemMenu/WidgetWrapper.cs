@@ -374,9 +374,8 @@ namespace DALVIRA.SoftwareManager.PhaseManager.SystemMenu
             var weCaption = new UIElementProperty<List<string>>((long)UIElementPropertyName.BoxListCaptions, "BoxListCaptions", captions.ToList<string>());
             item.Properties.Add(weCaption);
 
-            // The values are stored under the TableWidgetCellValues id while the name says
-            // "BoxListValues", unlike AddComboBox, which uses the BoxListValues id.
-            var weValues = new UIElementProperty<List<uint>>((long)UIElementPropertyName.TableWidgetCellValues, "BoxListValues", values.ToList());
+            // The values are stored under the BoxListValues id, as in AddComboBox.
+            var weValues = new UIElementProperty<List<uint>>((long)UIElementPropertyName.BoxListValues, "BoxListValues", values.ToList());
             item.Properties.Add(weValues);
 
             // The edit line length is fixed at 16.
