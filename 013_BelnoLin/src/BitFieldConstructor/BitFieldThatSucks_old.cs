@@ -72,10 +72,10 @@ namespace BelnoLin.BitFieldConstructor
                     Parent = parent;
                     this.offset = bitOffset;
                     this.length = bitLength;
-                    // The field must fit within length * 8 bits. For example, offset 40 with
+                    // The field must fit within length * 8 bits and within 64 bits. For example, offset 40 with
                     // length 16 ends at 56, which fits a 7-byte register. So length must be set
                     // before any field is created.
-                    if (offset + length > parent.length * 8) throw new IndexOutOfRangeException(string.Format("Битовое поле [{0}...{1}] не помещается в заданный размер регистра", offset, offset + length));
+                    if (offset + length > Math.Min(parent.length * 8, 64u)) throw new IndexOutOfRangeException(string.Format("Битовое поле [{0}...{1}] не помещается в заданный размер регистра", offset, offset + length));
                     Parent.fields.Add(this);
                     mask = 0;
                     // Builds length ones, then shifts them to offset. For offset 4 and length 1,
