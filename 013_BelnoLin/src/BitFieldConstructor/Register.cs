@@ -173,9 +173,9 @@ namespace BelnoLin.BitFieldConstructor
 				get => GetBytes();
 				set
                 {
-					// The first unused byte of the input must be zero beyond the mask; the input
-					// must therefore be longer than the span.
-					if ((~mask_bytes[stop_byte - start_byte] & value[stop_byte - start_byte]) != 0)
+					// The last byte of the value must be zero above the field's length; the input
+					// must still cover the span.
+					if ((value[byte_cnt - 1] & ~(0xFF >> (int)((8 - length % 8) % 8))) != 0)
 						throw new ArgumentException(
 							string.Format("Значение больше чем позволяет поле [{0}...{1}]",
 								offset, offset + length - 1));
