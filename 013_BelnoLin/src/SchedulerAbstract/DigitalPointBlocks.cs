@@ -800,7 +800,7 @@ namespace BelnoLin.SchedulerAbstract
             public FFTCut()
             {
                 DEST = 6;
-                length = 27;
+                length = 26;
             }
 
 
