@@ -225,9 +225,9 @@ namespace BelnoLin.SchedulerDataTypes
 
                         totalSize_DMA_data_padded += _FILT_CORR.length + max_DMA_packet_size;
                         // Integer division truncates here. With a padded length of 300 and
-                        // max_data_length 256, the quotient is 1. Operator precedence makes the
-                        // trailing + 1 add one byte to the total, not one extra descriptor.
-                        totalConfigSize_dataSideBytes += _AXI_DMA.length * ((_FILT_CORR.length + max_DMA_packet_size) / _AXI_DMA.max_data_length) + 1;
+                        // max_data_length 256, the quotient is 1. The trailing + 1 adds one
+                        // extra descriptor for the remainder.
+                        totalConfigSize_dataSideBytes += _AXI_DMA.length * ((_FILT_CORR.length + max_DMA_packet_size) / _AXI_DMA.max_data_length + 1);
 
                         totalSize_DMA_data_padded += _INVERSE.length + max_DMA_packet_size;
                         totalConfigSize_dataSideBytes += _AXI_DMA.length;
@@ -715,9 +715,9 @@ namespace BelnoLin.SchedulerDataTypes
                         totalConfigSize_dataSideBytes += _AXI_DMA.length;
 
                         totalSize_DMA_data_padded += _FILT_CORR.length + max_DMA_packet_size;
-                        // Integer division applies, and the trailing + 1 adds a single byte
-                        // because of operator precedence. This matches the ByAtt branch.
-                        totalConfigSize_dataSideBytes += _AXI_DMA.length * ((_FILT_CORR.length + max_DMA_packet_size) / _AXI_DMA.max_data_length) + 1;
+                        // Integer division applies, and the trailing + 1 adds one extra
+                        // descriptor for the remainder. This matches the ByAtt branch.
+                        totalConfigSize_dataSideBytes += _AXI_DMA.length * ((_FILT_CORR.length + max_DMA_packet_size) / _AXI_DMA.max_data_length + 1);
 
                         totalSize_DMA_data_padded += _INVERSE.length + max_DMA_packet_size;
                         totalConfigSize_dataSideBytes += _AXI_DMA.length;
@@ -946,7 +946,7 @@ namespace BelnoLin.SchedulerDataTypes
                 totalConfigSize_dataSideBytes += _AXI_DMA.length;
 
                 totalSize_DMA_data_padded += _FILT_CORR.length + max_DMA_packet_size;
-                totalConfigSize_dataSideBytes += _AXI_DMA.length * ((_FILT_CORR.length + max_DMA_packet_size) / _AXI_DMA.max_data_length) + 1;
+                totalConfigSize_dataSideBytes += _AXI_DMA.length * ((_FILT_CORR.length + max_DMA_packet_size) / _AXI_DMA.max_data_length + 1);
 
                 totalSize_DMA_data_padded += _INVERSE.length + max_DMA_packet_size;
                 totalConfigSize_dataSideBytes += _AXI_DMA.length;
