@@ -108,6 +108,7 @@ namespace RemoteControl.Tests
             Assert.Equal("32", link.Query("*STB?"));   // event summary: ESR & ESE
             Assert.Equal("32", link.Query("*ESR?"));
             Assert.Equal("0", link.Query("*ESR?"));    // reading clears it
+            Assert.Equal("0", link.Query("*STB?"));
         }
 
         [Fact]

@@ -33,8 +33,12 @@ namespace DALVIRA.SWManagers.SCPI.CommonCommands
             // 0x0C.
             if ((ESR.Esr & ESE.Ese) > 0)
             {
-                // Bits are only ever set here, so they stay set until SetValue overwrites Stb.
+                // Bit 5 follows the current events; other bits stay set until SetValue overwrites Stb.
                 Stb |= 32;
+            }
+            else
+            {
+                Stb = (Byte)(Stb & ~32);
             }
             // Adding 64 to the mask makes an already-set bit 6 stay set. Example: Stb 32 with Sre
             // 32 gives 96.
