@@ -107,14 +107,14 @@ namespace DALVIRA.SWManagers.SCPI
                 case 1 when !_level.Any():
                     return (0, null);
                 case 1:
-                    // Only the first child is tried, because both branches of the loop body
-                    // return.
+                    // Children are tried in order; the first one that yields a leaf answers.
                     foreach (AbstractNode level in _level.Values)
                     {
                         (int, CommandNode) tuple = level.GetCommandNode(parts);
                         if (tuple.Item2 == null && level is CommandNode commandNode && commandNode.IsDefaultCommand)
                             return (1, commandNode);
-                        return tuple;
+                        if (tuple.Item2 != null)
+                            return tuple;
                     }
                     return (0, null);
             }
