@@ -13,21 +13,29 @@ namespace DALVIRA.SWManagers.SCPI
     class StatusSubsystem
     {
         private static byte stb;
-        private static BitArray bitArray;
+        private static BitArray bitArray = new BitArray(8);
 
-        public static byte STB => stb;
+        public static byte STB
+        {
+            get
+            {
+                var bytes = new byte[1];
+                bitArray.CopyTo(bytes, 0);
+                return bytes[0];
+            }
+        }
 
         private StatusSubsystem()
         {
             stb = 0x00;
-            // new BitArray(int) takes a length, so stb = 0 gives an empty array.
-            bitArray = new BitArray(stb);
+            // new BitArray(int) takes a length; one byte holds every status bit.
+            bitArray = new BitArray(8);
         }
 
         #region SetMethods
         public static void SetErrorBit()
         {
-            // Each setter changes bitArray only; STB stays 0x00.
+            // Each setter changes bitArray only; STB is read from it.
             bitArray.Set(2, true);
         }
         
