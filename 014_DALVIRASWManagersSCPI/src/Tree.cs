@@ -39,8 +39,8 @@ namespace DALVIRA.SWManagers.SCPI
                 shortName = shortName.Substring(1, shortName.Length - 1);
                 shortNameNodes = shortName.Split(':');
             }
-            // Adds into existing branches only when both first keywords already exist; otherwise
-            // both branches are built new.
+            // Adds into existing branches when both first keywords already exist; otherwise each
+            // branch is reused when present and built new when missing.
             if (level.ContainsKey(longNameNodes[0]) && level.ContainsKey(shortNameNodes[0]))
             {
                 ((Node)level[longNameNodes[0]]).AddCommandNode(longNameNodes[1..], command);
@@ -48,14 +48,14 @@ namespace DALVIRA.SWManagers.SCPI
             }
             else
             {
-                // Replaces any existing branch with this key, removing commands added under it
-                // earlier.
-                var tmp = new Node{ Id = longNameNodes[0] };
+                // Keeps any existing branch with this key, so commands added under it earlier
+                // remain.
+                var tmp = level.ContainsKey(longNameNodes[0]) ? (Node)level[longNameNodes[0]] : new Node{ Id = longNameNodes[0] };
                 tmp.AddCommandNode(longNameNodes[1..], command);
                 level[longNameNodes[0]] = tmp;
                 level[longNameNodes[0]].Id = longNameNodes[0];
 
-                var tmp2 = new Node { Id = shortNameNodes[0] };
+                var tmp2 = level.ContainsKey(shortNameNodes[0]) ? (Node)level[shortNameNodes[0]] : new Node { Id = shortNameNodes[0] };
                 tmp2.AddCommandNode(shortNameNodes[1..], command);
                 level[shortNameNodes[0]] = tmp2;
                 level[shortNameNodes[0]].Id = shortNameNodes[0];
@@ -97,13 +97,17 @@ namespace DALVIRA.SWManagers.SCPI
                 return level[commandNames[0]].GetCommandNode(commandNames[1..]).Item2;
             }
 
-            // node.ToString() gives the key-value pair text, so this is a substring match on the
-            // key.
+            // Substring match on the key; a branch is used only when it holds the rest of the
+            // path.
             foreach (var node in level)
             {
-                if (node.ToString().Contains(commandNames[0]))
+                if (node.Key.Contains(commandNames[0]))
                 {
-                    return node.Value.GetCommandNode(commandNames[1..]).Item2;
+                    var found = node.Value.GetCommandNode(commandNames[1..]);
+                    if (found.Item2 != null)
+                    {
+                        return found.Item2;
+                    }
                 }
             }
 
