@@ -260,10 +260,14 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
         /// <returns>is equal</returns>
         public static bool operator ==(ListValue<inType> a, ListValue<inType> b)
         {
+            if ((object)a == null || (object)b == null)
+                return ReferenceEquals(a, b);
             if (a.Unit is DynamicListUnit)
             {
                 // Dynamic-list units are compared by their dimension lists, not by ID.
-                return (a.Unit as DynamicListUnit) == b.Unit && (a.Dimension as ListDimension) == (b.Dimension as ListDimension);
+                var da = a.Dimension as ListDimension;
+                var db = b.Dimension as ListDimension;
+                return (a.Unit as DynamicListUnit) == b.Unit && ((object)da == null || (object)db == null ? ReferenceEquals(da, db) : da == db);
             }
             return (a.Unit as EnumListUnit) == b.Unit && a.Dimension == b.Dimension;
         }
@@ -276,9 +280,11 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
         /// <returns>is not equal</returns>
         public static bool operator !=(ListValue<inType> a, ListValue<inType> b)
         {
+            if ((object)a == null || (object)b == null)
+                return !ReferenceEquals(a, b);
             if (a.Unit is DynamicListUnit)
             {
-                return (a.Unit as DynamicListUnit) != b.Unit || a.Dimension != b.Dimension;
+                return !(a == b);
             }
             return (a.Unit as EnumListUnit) != b.Unit || a.Dimension != b.Dimension;
         }
