@@ -103,20 +103,37 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
 
         public override bool SetUnit(object _Sender, IUnit _Unit, string _Dimension)
         {
-            Unit = _Unit;
-            // Only Dimension changes here; m_DefaultDimensionIndex and dimensionKeys keep the old
-            // unit's layout.
+            // The index, the key map and the value array follow the new unit's layout.
+            int l_Index = 0;
             if (_Dimension.Length > 0)
-                Dimension = Unit.Dimensions.Where(dim => dim.Name.StartsWith(_Dimension, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
-            else
-                Dimension = Unit.Dimensions[0];
+            {
+                l_Index = Array.FindIndex(_Unit.Dimensions, dim => dim.Name.StartsWith(_Dimension, StringComparison.InvariantCultureIgnoreCase));
+                if (l_Index < 0)
+                    return false;
+            }
+            ApplyUnit(_Unit, l_Index);
             return true;
+        }
+
+        private void ApplyUnit(IUnit _Unit, int _Index)
+        {
+            var l_Dim = _Unit.Dimensions[_Index];
+            if (Unit == null || Unit.ID != _Unit.ID || m_Value.Length != _Unit.Dimensions.Length)
+            {
+                m_Value = new double[_Unit.Dimensions.Length];
+                m_Default = new double[_Unit.Dimensions.Length];
+            }
+            Unit = _Unit;
+            dimensionKeys.Clear();
+            for (int i = 0; i < _Unit.Dimensions.Length; i++)
+                dimensionKeys.Add(_Unit.Dimensions[i].Name, i);
+            m_DefaultDimensionIndex = _Index;
+            Dimension = l_Dim;
         }
 
         public override bool SetUnit(object _Sender, IUnit _Unit, int _Dimension = 0)
         {
-            Unit = _Unit;
-            Dimension = Unit.Dimensions[_Dimension];
+            ApplyUnit(_Unit, _Dimension);
             return true;
         }
 
@@ -221,9 +238,12 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
         {
             if (!(obj is UnNeutralizablePhysicalValue))
                 throw new InvalidOperationException("Comparing with wrong type");
-            // Returns 1 when this is smaller and 0 otherwise. The subtraction also changes this
-            // instance's stored value.
-            return Convert.ToInt32(((this - (obj as UnNeutralizablePhysicalValue)).Value<0));
+            UnNeutralizablePhysicalValue l_Other = obj as UnNeutralizablePhysicalValue;
+            if (this < l_Other)
+                return -1;
+            if (this > l_Other)
+                return 1;
+            return 0;
         }
 
         public override IVirtualValue<double> Add(IVirtualValue<double> value)
