@@ -121,18 +121,18 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
                 OnHardwarePropetyUpdate?.Invoke(this, new WrappedPropertyEventArgs());
                 return;
             }
-            // Neutralizable values hand UpdateAction the neutral-space number. The call is not
-            // null-checked, and the cast needs VType to be double.
+            // Neutralizable values hand UpdateAction the neutral-space number. The call is
+            // skipped while UpdateAction is null, and the cast needs VType to be double.
             if(value is NeutralizablePhysicalValue)
             {
-                UpdateAction((VType)(object)NeutralValue);
+                UpdateAction?.Invoke((VType)(object)NeutralValue);
                 return;
             }
             // The same applies when an injector wraps a neutralizable value; the source's
             // dimension converts the current value.
             if(value is VirtualValueInjector<double> && (value as VirtualValueInjector<double>).SourceValue is NeutralizablePhysicalValue)
             {
-                UpdateAction((VType)(object)((value as VirtualValueInjector<double>).SourceValue as NeutralizablePhysicalValue).Dimension.ToNeutral(Convert.ToDouble(this.value.Value)));
+                UpdateAction?.Invoke((VType)(object)((value as VirtualValueInjector<double>).SourceValue as NeutralizablePhysicalValue).Dimension.ToNeutral(Convert.ToDouble(this.value.Value)));
                 return;
             }
             // Only this last path also raises UpdateValueHandler.
@@ -200,7 +200,7 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
         {
             // Passing a sender other than the value sends the current value to the update actions
             // and does not raise OnHardwarePropetyUpdate.
-            InternalValueChange(value, EventArgs.Empty);
+            InternalValueChange(this, EventArgs.Empty);
         }
 
         public bool IsEnabled
