@@ -434,7 +434,7 @@ namespace BelnoLin.SystemState
 
         /// <summary>
         /// Copies hardware property values into fields that carry DataSourceParameterName: first
-        /// the GUI fields, then this object's own non-public instance fields. A property matches
+        /// the GUI fields, then this object's own instance fields. A property matches
         /// when its ID ends with the attribute name, so any suffix match counts, and if several
         /// match, the last one in field order wins.
         /// </summary>
@@ -444,9 +444,9 @@ namespace BelnoLin.SystemState
             // IHardwareProperty are taken as candidates. Public fields and properties there are
             // never matched.
             List<FieldInfo> datasourcefields = Datasource.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(x => x.FieldType.GetInterfaces().Contains(typeof(IHardwareProperty))).ToList();
-            // The attributed public field InverseInverse is missed by this non-public lookup. The
-            // second loop only covers non-public fields of this class that carry the attribute.
-            List<FieldInfo> mystate_fields = this.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).ToList();
+            // The second loop covers public and non-public instance fields of this class that
+            // carry the attribute.
+            List<FieldInfo> mystate_fields = this.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).ToList();
 
             foreach (var i in typeof(GUI).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).ToList())
             {
@@ -572,7 +572,7 @@ namespace BelnoLin.SystemState
             UpdateRBW_60dB();
             ChangesHandled.Reset();
             if (isevent)
-                Task.Factory.StartNew(() => { OnSomeDataWasUpdated(); ChangesHandled.Set(); });
+                Task.Factory.StartNew(() => { try { OnSomeDataWasUpdated(); } catch (Exception ex) { Log.Error(ex, "Ошибка обработчика обновления состояния системы"); } finally { ChangesHandled.Set(); } });
             else
                 ChangesHandled.Set();
         }
