@@ -697,7 +697,7 @@ namespace BelnoLin.TopLevelSetupScript
 
             // Различие режимов для PureFFT и SA
             bool normalCheck = SinglePathSpan ?
-                (!DC.isSubspan && !ADC12.isSubspan) :
+                (!DC.isSubspan && !ADC16.isSubspan && !ADC12.isSubspan) :
                 (!DC.isSubspan || (!ADC16.isSubspan && !ADC12.isSubspan));
             bool fftBoundCheck = (listGUI.SpanLowerBound > DC.LowerBaseFrequency);
             bool sweepBoundCheck = (listGUI.SpanUpperBound < ADC12.UpperBaseFrequency);
@@ -885,7 +885,7 @@ namespace BelnoLin.TopLevelSetupScript
 
                     if (subSpan.span_type == Span.SpanType.OnlyStop)
                     {
-                        subSpan.spanStartFreq = path.DTO.Freq_startbin2DC - path.DTO.FFTbin_BW / 2;
+                        subSpan.spanStartFreq = path.DTO.F_StartBin_IFpath - path.DTO.FFTbin_BW / 2;
                         subSpan.spanStoptFreq = listGUI.SpanUpperBound;
                     }
                     else
@@ -1492,7 +1492,7 @@ namespace BelnoLin.TopLevelSetupScript
                 DTO.F_EndBin_Sweep = (DTO.NBins_Sweep - 1) * timepath.DTO.Sweep_step + pathProcessor.currentSettings.SpanLowerBound;
                 DTO.N_FullFFT = Math.Floor(DTO.NBins / DTO.FFT_valid_bins);
                 DTO.Nbins_LFFT = DTO.NBins % DTO.FFT_valid_bins;
-                if (DTO.NBins == 0)
+                if (DTO.Nbins_LFFT == 0)
                     DTO.LIdx_LFFT = DTO.Idx_FFTend;
                 else
                     DTO.LIdx_LFFT = DTO.Idx_FFTstart + DTO.Nbins_LFFT - 1;
