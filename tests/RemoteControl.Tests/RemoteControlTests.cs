@@ -166,6 +166,9 @@ namespace RemoteControl.Tests
             Assert.Equal(0, first.Destroy());
             Assert.Equal(Device_ErrorCode.InvalidLinkIdentifier, first.Destroy());
             Assert.Equal(Device_ErrorCode.InvalidLinkIdentifier, first.Call(13, new Device_GenericParms { lid = new Device_Link(first.Lid) }, new Device_ReadStbResp()));
+            Assert.Equal(Device_ErrorCode.InvalidLinkIdentifier, first.Lock());
+            Assert.Equal(0, second.Lock());
+            Assert.Equal(0, second.Unlock());
         }
     }
 }

@@ -189,7 +189,7 @@ namespace DALVIRA.SWManagers.VXI11
             // Link ids start at 1 and grow by one per create call, even when the handler rejects
             // the link, so a failed create still consumes an id. Id 0 is never issued, which is
             // why 0 is passed to the locker to ask whether the device is locked at all.
-            Device_Link lid = new Device_Link(++linkCounter);
+            Device_Link lid = new Device_Link(Interlocked.Increment(ref linkCounter));
 
             // Whether the device is already locked by any link is passed to the handler, so it can
             // refuse or adjust a new link while a lock is held.
@@ -207,7 +207,10 @@ namespace DALVIRA.SWManagers.VXI11
 
                 // The link is recorded only after the handler accepts it, so later calls with a
                 // rejected id fail the active-link check.
-                m_activeLinks[lid.value] = new Client(lid.value, m_deviceLocker.IsDeviceLocked(lid.value), BitConverter.ToInt32(call.peerAddress.GetAddressBytes()), call.peerPort, call.socketType == SocketType.Stream ? (int)IPProtocol.TCP : (int)IPProtocol.UDP);
+                lock (m_synchronizer)
+                {
+                    m_activeLinks[lid.value] = new Client(lid.value, m_deviceLocker.IsDeviceLocked(lid.value), BitConverter.ToInt32(call.peerAddress.GetAddressBytes()), call.peerPort, call.socketType == SocketType.Stream ? (int)IPProtocol.TCP : (int)IPProtocol.UDP);
+                }
             }
             else
             {
@@ -488,6 +491,7 @@ namespace DALVIRA.SWManagers.VXI11
             {
                 if (!this.m_activeLinks.ContainsKey(args.lid.value))
                 {
+                    this.m_deviceLocker.ReleaseDevice(args.lid.value);
                     resVal.error.value = Device_ErrorCode.InvalidLinkIdentifier;
                     return resVal;
                 }
