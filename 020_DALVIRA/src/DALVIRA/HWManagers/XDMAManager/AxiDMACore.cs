@@ -171,7 +171,8 @@ namespace DALVIRA.HWManagers.XDMAManager
                     driver.Write(nodeParam, 0, LPointer, XAXIDMA_CDESC_OFFSET, 8);
 
                     //Выключаем Halt
-                    registerBuffer[0] = XAXIDMA_CR_RUNSTOP_MASK;
+                    driver.Read(nodeParam, 0, LPointer, XAXIDMA_CR_OFFSET, 4);
+                    registerBuffer[0] |= XAXIDMA_CR_RUNSTOP_MASK;
                     driver.Write(nodeParam, 0, LPointer, XAXIDMA_CR_OFFSET, 4);
 
                     //Передаем последний адрес
