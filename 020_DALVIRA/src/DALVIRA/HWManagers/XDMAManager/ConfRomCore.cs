@@ -80,6 +80,8 @@ namespace DALVIRA.HWManagers.XDMAManager
             [MethodMark]
             get
             {
+                if (compressedData == null)
+                    return compressedData;
                 unsafe
                 {
                     // Each get re-reads the whole block from hardware into the same array, so
