@@ -149,7 +149,7 @@ namespace DALVIRA.HWManagers.XDMAManager
 						// register array would write past the struct.
 						fixed (UInt64* _Mas = m_pDspRegisters.LFiltercoeff)
 						{
-							for (Int32 i = 0; i < _Data.dwFiltercoeff.Length; i++)
+							for (Int32 i = 0; i < (_Data.dwFiltercoeff?.Length ?? 0); i++)
 								_Mas[i] = _Data.dwFiltercoeff[i];
 						}
 
