@@ -255,10 +255,10 @@ namespace DALVIRA.HWManagers.XDMAManager
         /// </summary>
         private Task<bool> taskGetArtifacts;
         /// <summary>
-        /// Blocks on taskGetArtifacts; this class never assigns it, so it is null here unless set
-        /// elsewhere.
+        /// Blocks on taskGetArtifacts; this class never assigns it, so it reports false while it
+        /// is null.
         /// </summary>
-        public bool IsInitialized => taskGetArtifacts.GetAwaiter().GetResult();
+        public bool IsInitialized => taskGetArtifacts != null && taskGetArtifacts.GetAwaiter().GetResult();
 
         public DspDemodBlocks(IDriverWrapper driverWrapper) : base(driverWrapper)
         {
