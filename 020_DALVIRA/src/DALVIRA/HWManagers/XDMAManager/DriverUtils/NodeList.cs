@@ -495,9 +495,8 @@ namespace DALVIRA.HWManagers.XDMAManager.DriverUtils
             List<IPCore> retval = new List<IPCore>();
             XmlNode _Adresses;
             bool flag = false;
-            // Takes the second top-level node, which assumes the document starts with an XML
-            // declaration followed by the root element.
-            _Adresses = _Doc.ChildNodes[1];
+            // Takes the root element of the document.
+            _Adresses = _Doc.DocumentElement;
             // Accepts either a bare <BaseAddresses> root or a wrapper element whose children hold
             // config sections plus a BaseAddresses child.
             if (_Adresses.Name.ToLower() != "baseaddresses")
