@@ -176,6 +176,7 @@ namespace DALVIRA.HWManagers.XDMAManager.OutputBuffer
 
         // constant data time reading
         private static bool inProgress = false;
+        private static readonly Object inProgressLock = new Object();
         int alignment = Environment.SystemPageSize;
         const int obSize = 131072;
         const int packSize = 65536;
@@ -183,10 +184,14 @@ namespace DALVIRA.HWManagers.XDMAManager.OutputBuffer
         private void _readFromSource(Object state)
         {
             // A static flag, shared by all instances, that drops re-entrant calls from the timer
-            // and manual triggers. It is not atomic, and an exception leaves it set, which blocks
-            // every later read.
-            if (inProgress) return;
-            inProgress = true;
+            // and manual triggers. It is checked and set under a lock and cleared even when a read throws.
+            lock (inProgressLock)
+            {
+                if (inProgress) return;
+                inProgress = true;
+            }
+            try
+            {
             // Cancels any pending one-shot timer. Nothing restarts it here, so periodic reading
             // needs startCycleReading to be called again.
             stopCycleReading();
@@ -231,7 +236,14 @@ namespace DALVIRA.HWManagers.XDMAManager.OutputBuffer
                 
             }
 
-            inProgress = false;
+            }
+            finally
+            {
+                lock (inProgressLock)
+                {
+                    inProgress = false;
+                }
+            }
         }
 
         [MethodMark]
