@@ -90,7 +90,7 @@ namespace XDMAManager.Tests
 
             var strobe = program.Request<StrobeCore>("ipcores", "sync_strobe");
             strobe.SetStrobe();
-            Assert.Equal(0x8D, Device.Memory(true, program.Address("m_axi_lite", "*_strobe"), 1)[0]);
+            Assert.Equal(0xEBACA08Du, Word(true, program.Address("m_axi_lite", "*_strobe")));
             using var fired = new ManualResetEventSlim();
             strobe.SubscribeIRq(fired.Set);
             strobe.MonitorChannel(5);

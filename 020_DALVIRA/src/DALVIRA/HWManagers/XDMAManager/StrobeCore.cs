@@ -133,7 +133,7 @@ namespace DALVIRA.HWManagers.XDMAManager
                 {
                     // Sends one word from the pinned buffer; pinning stops the GC from moving it
                     // during the call.
-                    driver.Write(nodeParam, 0, p1, 0, 1);
+                    driver.Write(nodeParam, 0, p1, 0, sizeof(UInt64));
                 }
                 Log.Trace($"Set {privateParameter} strobe addr  {nodeParam._offset:X2}");
             }
