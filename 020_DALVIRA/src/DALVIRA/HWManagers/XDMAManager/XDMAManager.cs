@@ -57,8 +57,12 @@ namespace DALVIRA.HWManagers.XDMAManager
                 NodeList.CurrentReader.ReadFromXml(Path.Combine(AppContext.BaseDirectory, "BuildResources", "current.XML"));
             TaskFactory tf = new TaskFactory();
             // Init is started and not awaited: the constructor returns in no particular state, and
-            // exceptions stay in the dropped task.
-            tf.StartNew(Init);
+            // an exception in Init is logged and sets the state to Failure.
+            tf.StartNew(Init).Unwrap().ContinueWith(t =>
+            {
+                Log.Error(t.Exception, "XDMAManager init failed");
+                State = ManagerState.Failure;
+            }, TaskContinuationOptions.OnlyOnFaulted);
             privManager = this;
         }
 
