@@ -32,7 +32,7 @@ namespace Ark
 
         private Logger Log { get; }
 
-        ManagerState IManager.State => ManagerState.init;
+        ManagerState IManager.State => ManagerState.Ready;
         public delegate Task<object> ManagerRequestEvent(object sender, EventArgs args);
 
         struct StateStruct {
@@ -86,11 +86,11 @@ namespace Ark
         /// </summary>
         private async Task<bool> PrivateArkSailed()
         {      
-           // Each manager is polled every 100 ms until it is in init or error, and only then is
+           // Each manager is polled every 100 ms until it is ready or in error, and only then is
            // the error check made.
            await Task.WhenAll(Managers.Select(async (manager) => 
             { 
-                while(manager.State != ManagerState.init && manager.State != ManagerState.error) {//ожидание инициализации всех менеджеров.
+                while(manager.State != ManagerState.Ready && manager.State != ManagerState.error) {//ожидание инициализации всех менеджеров.
                     await Task.Delay(100);
                 }
                 return;

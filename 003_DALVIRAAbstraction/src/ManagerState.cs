@@ -38,7 +38,7 @@ namespace DALVIRA.Abstraction
         Created = Ctor, NEW = Ctor,
         Creating = Initializing, INITIALISING = Initializing, Init = Initializing,
         Initialized = RequestingArtifacts, INITIALISED = RequestingArtifacts, ArtifactsRequested = RequestingArtifacts, Work = RequestingArtifacts,
-        init = Ready, dummy = Ready, Started = Ready, STARTED = Ready, Working = Ready, Running = Ready,
+        dummy = Ready, Started = Ready, STARTED = Ready, Working = Ready, Running = Ready,
         error = Error, Failure = Error
     }
 }
