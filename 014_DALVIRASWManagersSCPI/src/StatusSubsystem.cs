@@ -12,7 +12,6 @@ namespace DALVIRA.SWManagers.SCPI
     /// </summary>
     class StatusSubsystem
     {
-        private static byte stb;
         private static BitArray bitArray = new BitArray(8);
 
         public static byte STB
@@ -27,7 +26,6 @@ namespace DALVIRA.SWManagers.SCPI
 
         private StatusSubsystem()
         {
-            stb = 0x00;
             // new BitArray(int) takes a length; one byte holds every status bit.
             bitArray = new BitArray(8);
         }
