@@ -48,13 +48,15 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
 
         public static bool operator ==(ListDimension a, ListDimension b)
         {
-            // A null operand throws here, and comparing to null with == does so as well.
+            // A null operand is equal only to another null.
+            if ((object)a == null || (object)b == null)
+                return ReferenceEquals(a, b);
             return a.Name == b.Name && a.SCPIpseudonym == b.SCPIpseudonym;
         }
 
         public static bool operator !=(ListDimension a, ListDimension b)
         {
-            return a.Name != b.Name || a.SCPIpseudonym != b.SCPIpseudonym;
+            return !(a == b);
         }
         public override bool Equals(object obj)
         {

@@ -265,9 +265,7 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
             if (a.Unit is DynamicListUnit)
             {
                 // Dynamic-list units are compared by their dimension lists, not by ID.
-                var da = a.Dimension as ListDimension;
-                var db = b.Dimension as ListDimension;
-                return (a.Unit as DynamicListUnit) == b.Unit && ((object)da == null || (object)db == null ? ReferenceEquals(da, db) : da == db);
+                return (a.Unit as DynamicListUnit) == b.Unit && (a.Dimension as ListDimension) == (b.Dimension as ListDimension);
             }
             return (a.Unit as EnumListUnit) == b.Unit && a.Dimension == b.Dimension;
         }
