@@ -65,13 +65,13 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
         /// <returns>true - все ок</returns>
         public override bool SetValue(object _Sender, double _Value, string _Dimension)
         {
-            m_Value = _Value;
             // Prefix match: the first dimension whose name starts with the text wins, so an empty
-            // string matches the first dimension. The value is stored before this lookup, so on a
-            // failed match it stays stored and no event is raised.
-            Dimension = Unit.Dimensions.Where(dim => dim.Name.StartsWith(_Dimension, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
-            if (Dimension == null)
+            // string matches the first dimension. On a failed match nothing is changed.
+            IDimension l_Dim = Unit.Dimensions.Where(dim => dim.Name.StartsWith(_Dimension, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+            if (l_Dim == null)
                 return false;
+            m_Value = _Value;
+            Dimension = l_Dim;
             if (OnValueChanged != null)
                 OnValueChanged(_Sender, new PhysicalValueEventArgs() { IsDimensionChanged = true, IsValueChanged = true });
             return true;
@@ -85,11 +85,11 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
             // Example: with a factor of 1000, 2 becomes 2000 in neutral, then 2000 again in the
             // new dimension when that one is neutral.
             l_Value = Dimension.ToNeutral(m_Value);
-            Dimension = Unit.Dimensions.Where(dim => dim.Name.StartsWith(_Dimension, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
-            // On a failed match Dimension is left null, so later calls that read Dimension.Name
-            // would throw.
-            if (Dimension == null)
+            // On a failed match the current dimension is kept.
+            IDimension l_Dim = Unit.Dimensions.Where(dim => dim.Name.StartsWith(_Dimension, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+            if (l_Dim == null)
                 return false;
+            Dimension = l_Dim;
             m_Value = Dimension.FromNeutral(l_Value);
             if (OnValueChanged != null)
                 OnValueChanged(_Sender, new PhysicalValueEventArgs() { IsDimensionChanged = true, IsValueChanged = false });
@@ -98,13 +98,15 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
 
         public override bool SetUnit(object _Sender, IUnit _Unit, string _Dimension)
         {
-            Unit = _Unit;
             // An empty name selects the first dimension; a non-empty name that matches nothing
-            // leaves Dimension null and still returns true.
+            // leaves the unit and dimension as they were and returns false.
+            IDimension l_Dim = _Unit.Dimensions[0];
             if (_Dimension.Length > 0)
-                Dimension = Unit.Dimensions.Where(dim => dim.Name.StartsWith(_Dimension, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
-            else
-                Dimension = Unit.Dimensions[0];
+                l_Dim = _Unit.Dimensions.Where(dim => dim.Name.StartsWith(_Dimension, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+            if (l_Dim == null)
+                return false;
+            Unit = _Unit;
+            Dimension = l_Dim;
             return true;
         }
 
@@ -124,7 +126,7 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
         {
             string[] l_Tegs;
             //Выберем включается ли единица в строку ...
-            l_Tegs = _Value.Split(' ');
+            l_Tegs = _Value.Trim().Split(' ');
             if (l_Tegs.Length > 1)
             {
                 //Проверим включается ли единица измерения в строковое представление
@@ -255,9 +257,7 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
         {
             if (!(obj is NeutralizablePhysicalValue))
                 throw new InvalidOperationException("Comparing with wrong type");
-            // Returns 1 when this is smaller and 0 otherwise; it never returns a negative number
-            // and never signals equality.
-            return Convert.ToInt32(((this - (obj as NeutralizablePhysicalValue)).Value<0));
+            return Math.Sign((this - (obj as NeutralizablePhysicalValue)).Value);
         }
 
         public override IVirtualValue<double> Add(IVirtualValue<double> value)

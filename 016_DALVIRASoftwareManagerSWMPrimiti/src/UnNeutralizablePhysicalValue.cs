@@ -173,9 +173,8 @@ namespace DALVIRA.SoftwareManager.SWMPrimitives
                 }
                 else
                 {
-                    // Without a unit the number goes through FromNeutral, whereas the double
-                    // overload stores it directly.
-                    m_Value[m_DefaultDimensionIndex] = Dimension.FromNeutral(l_tmp);
+                    // Without a unit the number is stored as given, like the double overload.
+                    m_Value[m_DefaultDimensionIndex] = l_tmp;
                 }
 
                 if (OnValueChanged != null)

@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using DALVIRA.SoftwareManager.Abstractions;
 using DALVIRA.SoftwareManager.PhaseManager;
+using DALVIRA.SoftwareManager.SWMPrimitives;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -129,6 +131,8 @@ namespace PhaseManager.Tests
             Thread.Sleep(GuiRequested);
             var span = Session.Id(layout, "Span");
             Assert.Contains($"event 1 1 ({span},33543) = 28:2.5;", s.Send($"call 1 UserInput {span} \"2.5 GHz\""));
+            // A number without a unit is in Hz, with or without a space after it.
+            Assert.Equal(s.Send($"call 1 UserInput {span} 7"), s.Send($"call 1 UserInput {span} \"7 \""));
             var menu = Session.Id(layout, "lcswMenu");
             Assert.Contains($"event 1 1 ({menu},11) = 24:False; (", s.Send("call 1 UserInput 0 FULL"));
             Assert.Contains($"event 1 1 ({menu},11) = 24:True; (", s.Send("call 1 UserInput 0 NORM"));
@@ -168,6 +172,24 @@ namespace PhaseManager.Tests
             var history = Session.Json(s.Send($"call 1 UserInput {cell} \"\"", "event 1 2"), "event 1 2 win=251 json=");
             Assert.Contains("Input overload", Session.Elements(history).Where(e => (string)e["Name"] == "configLabel").Select(e => (string)Session.Prop(e, "Caption")));
             Assert.Contains("event 1 3 win=251", s.Send($"call 1 UserInput {Session.Id(history, "buttonConfig")} \"\"", "event 1 3"));
+        }
+
+        [Fact]
+        public void SettingValuesKeepTheirDimensionOnAnUnknownNameAndCompareBySign()
+        {
+            var unit = new Unit(1, new IDimension[] { new Dimension("GHz", v => v * 1e9, v => v / 1e9), new Dimension("MHz", v => v * 1e6, v => v / 1e6) });
+            var span = new NeutralizablePhysicalValue(unit, "MHz", 100);
+            Assert.False(span.SetDimension(this, "dB"));
+            Assert.False(span.SetValue(this, 5, "dB"));
+            Assert.False(span.SetUnit(this, unit, "dB"));
+            Assert.Equal((100.0, "MHz"), (span.Value, span.Dimension.Name));
+            var center = new NeutralizablePhysicalValue(unit, "GHz", 1);
+            Assert.Equal((-1, 1, 0), (span.CompareTo(center), center.CompareTo(span), span.CompareTo(span)));
+
+            // A value without neutral conversion keeps a number without a unit as it is.
+            var level = new UnNeutralizablePhysicalValue(unit, new double[2], "MHz");
+            Assert.True(level.SetValue(this, "3"));
+            Assert.Equal(3, level.Value);
         }
 
         [Fact]
