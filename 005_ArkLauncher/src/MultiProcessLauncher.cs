@@ -49,13 +49,12 @@ namespace ArkLauncher
         void onExited(object sender, EventArgs e)
         {
 
-            // Runs on the first exit of any launched process; Close releases only the handle and
-            // leaves that process running.
+            // Runs on the first exit of any launched process and ends the ones still running.
             foreach (var process in processes)
             {
                 if (process.HasExited == false)
                 {
-                    process.Close();
+                    process.Kill();
                 }
             }
 

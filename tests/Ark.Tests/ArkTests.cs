@@ -34,7 +34,7 @@ namespace Ark.Tests
             string dir = Directory.CreateTempSubdirectory().FullName;
             string quick = Path.Combine(dir, "quick.sh"), slow = Path.Combine(dir, "slow.sh");
             File.WriteAllText(quick, "#!/bin/sh\nsleep 1\n");
-            File.WriteAllText(slow, $"#!/bin/sh\ntouch {dir}/slow.started\nsleep 20\n");
+            File.WriteAllText(slow, $"#!/bin/sh\necho $$ > {dir}/slow.pid\nsleep 20\n");
             File.SetUnixFileMode(quick, UnixFileMode.UserRead | UnixFileMode.UserExecute);
             File.SetUnixFileMode(slow, UnixFileMode.UserRead | UnixFileMode.UserExecute);
 
@@ -42,7 +42,9 @@ namespace Ark.Tests
             var launcher = Process.Start("dotnet", $"{Path.Combine(Folder, "ArkLauncher.dll")} {quick} {slow}");
             Assert.True(launcher.WaitForExit(15000));
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(15));
-            Assert.True(File.Exists(Path.Combine(dir, "slow.started")));
+            // The one still running is ended with it.
+            string slowProcess = "/proc/" + File.ReadAllText(Path.Combine(dir, "slow.pid")).Trim();
+            Assert.True(SpinWait.SpinUntil(() => !Directory.Exists(slowProcess), 5000));
         }
 
         [Fact]
