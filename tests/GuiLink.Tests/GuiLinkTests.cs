@@ -106,6 +106,8 @@ namespace GuiLink.Tests
             Assert.False(path.IsCompleted);
             window.DialogClosed(7, "/tmp/trace.csv");
             Assert.Equal("/tmp/trace.csv", await path.WaitAsync(TimeSpan.FromSeconds(5)));
+            window.createGuiControl((int)DialogType.SystemMenu, 5);
+            Assert.Equal(new object[] { (short)5, (short)DialogType.SystemMenu }, window.Data);
         }
 
         [Fact]

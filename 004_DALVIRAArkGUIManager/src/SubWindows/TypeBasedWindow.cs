@@ -39,14 +39,13 @@ namespace DALVIRA.ArkGUIManager.SubWindows
             }
         }
         /// <summary>
-        /// Throws when no file dialog was created or the current one is a system menu, because the
-        /// cast then yields null.
+        /// Null until a control was created.
         /// </summary>
         public object[] Data
         {
             get
             {
-                return ((Dialog)_dialogObject as FileDialog).GetData().ToArray();
+                return _dialogObject?.GetData().ToArray();
             }
         }
         protected string filePath = "";
