@@ -105,7 +105,7 @@ namespace DALVIRA.SWManagers.IPCManager
             State = ManagerState.Initialized;
 
             // Init starts from the constructor; Ark subscribes only after creating the manager.
-            SpinWait.SpinUntil(() => OnAsyncManagerRequestArtifact != null);
+            SpinWait.SpinUntil(() => OnAsyncManagerRequestArtifact != null && OnRequestArtifactMethods != null);
             arkArtifact = OnAsyncManagerRequestArtifact.Invoke(this, new ManagerRequestEventArgs() { Type = "ark", ID = "exit_token", Parameter = "" }).GetAwaiter().GetResult();
             var methodInfos = OnRequestArtifactMethods?.Invoke(this, new ArtifactMethodsEventArgs() { Artifact = arkArtifact });
             arkTokenSource = methodInfos[0].CreateDelegate<Func<CancellationTokenSource>>(arkArtifact)();

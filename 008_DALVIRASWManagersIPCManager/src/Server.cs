@@ -144,9 +144,9 @@ namespace DALVIRA.SWManagers.IPCManager
         {
             IServerTransport temp = null;
             m_TransportMutex.WaitOne();
-            // Rotates the queue until the matching ID comes out; other transports are re-enqueued
-            // in order. If no transport has that ID this loop never ends and the mutex stays held.
-            while (true)
+            // Rotates the queue once until the matching ID comes out; other transports are
+            // re-enqueued in order. An ID that isn't there is ignored.
+            for (int i = m_Transports.Count; i > 0; i--)
             {
                 if (m_Transports.TryDequeue(out temp))
                 {
@@ -156,6 +156,11 @@ namespace DALVIRA.SWManagers.IPCManager
                     if (temp.ID == _ID)
                         break;
                 }
+            }
+            if (temp?.ID != _ID)
+            {
+                m_TransportMutex.ReleaseMutex();
+                return;
             }
             Task<ServerPack> l_Task;
             // The pending listen task is dropped, not awaited; a later rebuild in ListenTask
