@@ -421,8 +421,8 @@ namespace DALVIRA.HWManagers.APCUManager
         /// </summary>
         private bool AP_SpiCommon_NGCalibrationDestinationSetWrapper(ref sSweepParameters pSweepParameters)
         {
-            // True is returned when the invocation throws; the error is logged and not rethrown.
-            bool lRetVal = true;
+            // False is returned when the invocation throws; the error is logged and not rethrown.
+            bool lRetVal = false;
             AP_SpiCommon_NGCalibrationDestinationSetArgs[0] = pSweepParameters;
             try
             {
@@ -438,7 +438,7 @@ namespace DALVIRA.HWManagers.APCUManager
         }
         private bool AP_UartShelfManager_NGCalibrationSourceSetWrapper( ref sSMParameters mSMParameters)
         {
-            bool lRetVal = true;
+            bool lRetVal = false;
             AP_UartShelfManager_NGCalibrationSourceSetArgs[0] = mSMParameters;
             try
             {
@@ -459,7 +459,7 @@ namespace DALVIRA.HWManagers.APCUManager
         /// </summary>
         private bool AP_UartHet_NGHetSendWrapper(eHetCommand pHetCommand, ref sHetParameters mHetParameters)
         {
-            bool lRetVal = true;
+            bool lRetVal = false;
             AP_UartHet_NGHetSendArgs[0] = pHetCommand;
             AP_UartHet_NGHetSendArgs[1] = mHetParameters;
             try
@@ -480,7 +480,7 @@ namespace DALVIRA.HWManagers.APCUManager
 
         private bool AP_UartIF_NGIFSetWrapper(ref sSweepParameters pSweepParameters)
         {
-            bool lRetVal = true;
+            bool lRetVal = false;
             AP_UartIF_NGIFSetArgs[0] = pSweepParameters;
             try
             {
@@ -525,7 +525,7 @@ namespace DALVIRA.HWManagers.APCUManager
         /// </summary>
         private bool AP_SpiCommon_NGSubspanSetWrapper(ref sSweepParameters pSweepParameters, ref sSweepSupportParameters pSweepSupportParameters, bool pNGNewStateSweep = true)
         {
-            bool lRetVal = true;
+            bool lRetVal = false;
             AP_SpiCommon_NGSubspanSetArgs[0] = pSweepParameters;
             AP_SpiCommon_NGSubspanSetArgs[1] = pSweepSupportParameters;
             AP_SpiCommon_NGSubspanSetArgs[2] = pNGNewStateSweep;
@@ -547,7 +547,7 @@ namespace DALVIRA.HWManagers.APCUManager
         /// </summary>
         private bool AP_SpiCommon_NGSubspanNextFreqWrapper(ref sSweepParameters pSweepParameters, bool pManualIDPSet = false, uint pManualIDPValue = 0)
         {
-            bool lRetVal = true;
+            bool lRetVal = false;
             AP_SpiCommon_NGSubspanNextFreqArgs[0] = pSweepParameters;
             AP_SpiCommon_NGSubspanNextFreqArgs[1] = pManualIDPSet;
             AP_SpiCommon_NGSubspanNextFreqArgs[2] = pManualIDPValue;
