@@ -342,13 +342,12 @@ namespace DALVIRA.HWManagers.XDMAManager
                     //dsp
                     m_pDspRegisters.LWindowwtypeData = lc.dwFFTwindowType;
                     // Copies coefficient arrays into fixed-size buffers in the register image. The
-                    // loops run to the source array length, so a longer array writes past the
-                    // fixed buffer, and a null dwFiltercoeff throws here.
+                    // FIR copy stops at the 58 registers, and a null dwFiltercoeff copies none.
                     unsafe
                     {
                         fixed (ulong* addr = m_pDspRegisters.LFiltercoeff)
                         {
-                            for (int i = 0; i < lc.dwFiltercoeff.Length; i++)
+                            for (int i = 0; i < Math.Min(lc.dwFiltercoeff?.Length ?? 0, 58); i++)
                             {
                                 addr[i] = lc.dwFiltercoeff[i];
                             }

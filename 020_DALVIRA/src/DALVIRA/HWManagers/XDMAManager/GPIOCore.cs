@@ -144,8 +144,8 @@ namespace DALVIRA.HWManagers.XDMAManager
                     // byte.
                     driver.Read(nodeParam, 0x0, pBuffer, (ulong)GPIOCore.DATA_shift, 1 * 4);
                 }
+                return strobeBuffer[0];
             }
-            return strobeBuffer[0];
         }
 
         [MethodMark]

@@ -165,8 +165,8 @@ namespace DALVIRA.HWManagers.XDMAManager.Wrapper
 
         public void Close()
         {
-            // Join blocks until a running handler returns. EventChannel.Close calls this while it
-            // holds the container lock, and the worker needs that lock to run handlers.
+            // Join blocks until a running handler returns, so the caller must not hold the
+            // container lock, which the worker needs to run handlers.
             closeEvent.Set();
             Worker.Join();
         }
@@ -219,10 +219,7 @@ namespace DALVIRA.HWManagers.XDMAManager.Wrapper
         {
             foreach (var delCont in delegateDictionary.Values)
             {
-                lock (delCont)
-                {
-                    delCont.Close();
-                }
+                delCont.Close();
             }
         }
 
